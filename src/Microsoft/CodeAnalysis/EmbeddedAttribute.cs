@@ -1,0 +1,12 @@
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Marker attribute type with no members of its own.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : System.Attribute
+    {
+        public EmbeddedAttribute()
+        {
+        }
+    }
+}
