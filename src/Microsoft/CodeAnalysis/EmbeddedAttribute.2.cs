@@ -13,7 +13,7 @@ namespace Microsoft.CodeAnalysis
         | AttributeTargets.Struct
         | AttributeTargets.Interface,
         Inherited = false)]
-    internal sealed class EmbeddedAttribute : Attribute
+    internal sealed partial class EmbeddedAttribute : Attribute
     {
     }
 }

@@ -3,7 +3,7 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// Marker attribute type with no members of its own.
     /// </summary>
-    internal sealed class EmbeddedAttribute : System.Attribute
+    internal sealed partial class EmbeddedAttribute : System.Attribute
     {
         public EmbeddedAttribute()
         {
