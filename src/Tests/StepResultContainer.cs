@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GALMEZA.Extensions;
+using GALMEZA.TestExecutive.DB.Models;
 using GALMEZA.TestExecutive.Models;
 namespace GALMEZA.TestExecutive.Tests
 {

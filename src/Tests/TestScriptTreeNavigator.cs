@@ -275,8 +275,8 @@ namespace GALMEZA.TestExecutive.Tests
             return result.Step.ExecChildrenCond switch
             {
                 DB.ChildrenExecuteCondition.Always => true,
-                DB.ChildrenExecuteCondition.OnlyIfPassed => passed,
-                DB.ChildrenExecuteCondition.OnlyIfFailed => !passed,
+                DB.ChildrenExecuteCondition.Pass => passed,
+                DB.ChildrenExecuteCondition.Fail => !passed,
                 _ => throw new NotImplementedException($"Children execution condition '{result.Step.ExecChildrenCond}' is not valid.")
             };
         }

@@ -113,7 +113,7 @@ public class DatatableRowReader
         // as a missing key.
         if (!tableKeys.Any())
         {
-            Log.Error("DataTable with name {TableName} is not empty.",tableName);
+            Log.Error("DataTable with name {TableName} has no rows.",tableName);
             return false;
         }
 

@@ -84,7 +84,7 @@ public static class StepUtilities
     /// </summary>
     /// <returns>An enumeration of all enabled descendants of a specific step.</returns>
     /// <exception cref="ArgumentNullException">Step is null.</exception>
-    public static IEnumerable<Step> GetFlattenedEnableDescendants(Step step)
+    public static IEnumerable<Step> GetFlattenedEnableDescendants(this Step step)
     {
         // Because this is an iterator, the null check runs on the first MoveNext and not at the
         // call.
