@@ -39,6 +39,21 @@ public class SettingsManager
     public string DatabaseFile { get; set; } = "TestExecutive.db";
 
     /// <summary>
+    /// The number of nests of the station.
+    /// </summary>
+    public int NestCount { get; set; } = 1;
+
+    /// <summary>
+    /// The barcode reading settings.
+    /// </summary>
+    public BarcodeSettings BarcodeSettings { get; set; } = new();
+
+    /// <summary>
+    /// The WebXplorer query settings; null when the station has none.
+    /// </summary>
+    public HttpQuerySettings HttpQuerySettings { get; set; }
+
+    /// <summary>
     /// Gets the path of the settings file: the environment variable's value, else the default file in the
     /// working folder.
     /// </summary>
