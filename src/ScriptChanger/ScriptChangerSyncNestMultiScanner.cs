@@ -4,7 +4,7 @@ using GALMEZA.Settings.Manager;
 using GALMEZA.TestExecutive.Core.Barcode;
 using GALMEZA.TestExecutive.Core.Enums;
 using GALMEZA.TestExecutive.Core.Services;
-using GALMEZA.TestExecutive.Interfaces;
+using GALMEZA.TestExecutive.Interfaces.Tests;
 using GALMEZA.TestExecutive.Models;
 using GALMEZA.TestExecutive.Tests;
 using Serilog;
@@ -73,7 +73,7 @@ namespace GALMEZA.TestExecutive.ScriptChanger
             // service, and the status line shows the manager's nest as a 1-based number.
             foreach (TestManager testManager in testManagerService.TestManagers)
             {
-                testManagerService.SetAllNestStatus($"{Res.ReadingAtNest} {testManager.Nest + 1}");
+                testManagerService.SetAllNestStatus(string.Format(Res.ReadingAtNest, testManager.Nest + 1));
                 var result = await BarcodeService.ReadBarcodeAsync(nest, BarcodeParameters);
                 scans.Result = result.BarcodeResult;
                 switch (result.BarcodeResult)
@@ -160,7 +160,7 @@ namespace GALMEZA.TestExecutive.ScriptChanger
             // the one passed in.
             testManagerService.SetAllNestStatus(Res.BarcodeChangingModel);
             await testManagerService.LoadScriptAsync(scriptId, false);
-            await ConfigureTester(stateMachine, testManagerService.GetModelProvider(nest));
+            await ConfigureTester(stateMachine, testManagerService.GetModelProvider());
             testManagerService.SetAllNestStatus(oldStatus);
         }
 
