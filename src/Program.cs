@@ -1,4 +1,8 @@
 using System;
+using GALMEZA.CommonModels.Importing;
+using GALMEZA.TestExecutive.DB.Services;
+using GALMEZA.TestExecutive.Importing;
+using GALMEZA.TestExecutive.Importing.Models;
 
 namespace GALMEZA.TestExecutive
 {
@@ -8,14 +12,73 @@ namespace GALMEZA.TestExecutive
     public static class Program
     {
         private const string Usage = "Usage: GALMEZA.TestExecutive <command> [arguments]";
+        private const string ImportUsage = "Usage: GALMEZA.TestExecutive import <file>...";
 
         /// <summary>
         /// Runs the command named by the first argument and returns the exit code.
         /// </summary>
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "import") return Import(args[1..]);
+
             Console.Error.WriteLine(Usage);
             return 2;
+        }
+
+        /// <summary>
+        /// Imports each file, finding its kind, into the database of the settings, and prints per file
+        /// its kind and each stored item with how it was stored.
+        /// </summary>
+        /// <returns>0 when every file was imported, 1 when one failed, 2 without files.</returns>
+        private static int Import(string[] files)
+        {
+            if (files.Length == 0)
+            {
+                Console.Error.WriteLine(ImportUsage);
+                return 2;
+            }
+
+            var exitCode = 0;
+            foreach (var file in files)
+            {
+                // Each file gets its own context, so the changes a failed file left pending do not
+                // reach the next one.
+                using var context = new TEDatabaseService();
+                try
+                {
+                    var (kind, result) = ImportUtilities.ImportIniOrJson(file, context);
+                    Console.WriteLine($"{file}: {kind}");
+                    foreach (var (itemKind, name, importResult) in GetStoredItems(kind, result))
+                    {
+                        Console.WriteLine($"  {itemKind} '{name}': {importResult}");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine($"{file}: {ex.GetBaseException().Message}");
+                    exitCode = 1;
+                }
+            }
+            return exitCode;
+        }
+
+        private static IEnumerable<(ImportableEntityType Kind, string Name, ImportResult Result)> GetStoredItems(
+            ImportableEntityType kind, object result)
+        {
+            switch (result)
+            {
+                case MethodImportResult method:
+                    return [(kind, method.ResultObj.Name, method.Result)];
+                case DataTableImportResult table:
+                    return [(kind, table.ResultObj.Name, table.Result)];
+                case ImportedScriptsData scripts:
+                    return scripts.ScriptResults.Select(r => (kind, r.Script.Name, r.Result))
+                        .Concat(scripts.StateResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.State, e.Key.Name, r.Result))))
+                        .Concat(scripts.MethodResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.Method, e.Key.Name, r.Result))))
+                        .Concat(scripts.DataTableResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.DataTable, e.Key.Name, r.Result))));
+                default:
+                    return [];
+            }
         }
     }
 }

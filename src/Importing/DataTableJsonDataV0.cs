@@ -8,7 +8,7 @@ namespace GALMEZA.TestExecutive.Importing;
 /// <summary>
 /// DataTable json importable data.
 /// </summary>
-public class DataTableJsonDataV0 : JsonImportableItemBase
+public class DataTableJsonDataV0 : JsonImportableItemBase, IJsonContainerItem
 {
     /// <summary>
     /// File version.

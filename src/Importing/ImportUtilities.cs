@@ -176,7 +176,11 @@ namespace GALMEZA.TestExecutive.Importing
             DbNameAddConditions conditions = null)
         {
             // An empty batch returns an empty data object rather than null.
-            if(!importParams.Any())  return new ImportedScriptsData();
+            if(!importParams.Any())  return new ImportedScriptsData
+            {
+                Methods = [], DataTables = [], States = [], ScriptResults = [],
+                MethodResultsDic = [], DataTableResultsDic = [], StateResultsDic = [],
+            };
             IScriptImporter importer = GetScriptImporter(importParams, ctxMgr, options, conditions);
             importer.DoImport();
             return importer.GetResultData();

@@ -45,5 +45,29 @@ namespace GALMEZA.TestExecutive.Importing
             }
             return iniData;
         }
+
+        /// <summary>
+        /// The key of the first section that holds the item name.
+        /// </summary>
+        protected const string NameKey = "Name";
+
+        /// <summary>
+        /// The key of the first section that holds the file version.
+        /// </summary>
+        protected const string VersionKey = "Version";
+
+        /// <summary>
+        /// Gets the sections in file order, after checking that the first one names the expected
+        /// kind.
+        /// </summary>
+        protected List<SectionData> GetSections(Func<string, bool> isValidFirstSection, string firstSectionName)
+        {
+            var sections = IniData.Sections.ToList();
+            if (sections.Count == 0 || !isValidFirstSection(sections[0].SectionName))
+            {
+                throw new InvalidOperationException($"File with path '{Filepath}' must start with the section [{firstSectionName}].");
+            }
+            return sections;
+        }
     }
 }

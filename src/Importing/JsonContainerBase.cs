@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace GALMEZA.TestExecutive.Importing
 {
     /// <summary>
@@ -8,14 +10,29 @@ namespace GALMEZA.TestExecutive.Importing
     {
         public abstract TJsonContainerItem ParsedItem { get; set; }
 
-        public int Version { get; set; }
+        public virtual int Version { get; set; }
         /// <summary>
         /// Exposes the item without its generic type, for callers that handle any container.
         /// </summary>
+        [JsonIgnore]
         public IJsonContainerItem ParsedItemObj => ParsedItem;
 
         protected JsonContainerBase()
         {
         }
+    }
+
+    /// <summary>
+    /// A JSON container that turns its content into an importable item of type
+    /// <typeparamref name="TImportable"/>.
+    /// </summary>
+    public abstract class JsonContainerBase<TJsonContainerItem, TImportable> : JsonContainerBase<TJsonContainerItem>,
+        IImportableJsonContainer<TImportable>
+        where TJsonContainerItem : IJsonContainerItem
+    {
+        /// <summary>
+        /// Builds the importable item from the file content.
+        /// </summary>
+        public abstract TImportable ToImportableItem();
     }
 }

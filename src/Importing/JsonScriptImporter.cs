@@ -24,7 +24,7 @@ public class JsonScriptImporter
     /// <summary>
     /// Results of all script resources - tables, methods, states.
     /// </summary>
-    protected ScriptResultManager AllScriptsResources { get; set; }
+    protected ScriptResourcesManager AllScriptsResources { get; set; }
 
     /// <summary>
     /// Results of the resources - tables, methods, states - by the last imported script.
@@ -127,7 +127,7 @@ public class JsonScriptImporter
         AreStates = options.AreStates;
         LoadOnlyNeededDtRows = options.LoadOnlyNeededDtRows;
         IterableScriptResourceMapper = new ScriptResourceMapper();
-        AllScriptsResources = new ScriptResultManager();
+        AllScriptsResources = new ScriptResourcesManager();
     }
 
     #endregion Ctors
@@ -208,8 +208,8 @@ public class JsonScriptImporter
     /// <returns>The result data, call only when the importing is done.</returns>
     public ImportedScriptsData GetResultData()
     {
-        // Call only after importing ends; the per-result dictionaries come from the current
-        // per-script mappers, which are cleared after each file.
+        // Call only after importing ends; the per-result dictionaries come from the per-script
+        // mappers, whose results are kept across files while their names are cleared after each.
         return new ImportedScriptsData
         {
             ScriptResults = Results,
@@ -272,7 +272,7 @@ public class JsonScriptImporter
                 + $"is included in the file: '{importableTable.Filepath}' v{importableTable.FileVersion}.");
         }
 
-        DataTableMapper.AddItem(table.Name, importResult.ResultObj);
+        DataTableMapper.AddItem(dataTableName, importResult.ResultObj);
         DataTableResultMapper.AddResult(importResult);
         context.LoadColumnData(table);
 

@@ -10,7 +10,7 @@ namespace GALMEZA.TestExecutive.Importing.Models
     /// </summary>
     /// <seealso cref="JsonImportableItemBase" />
     /// <seealso cref="IImportableScript" />
-    public class BasicScriptJsonDataV1 : JsonImportableItemBase, IImportableScript
+    public class BasicScriptJsonDataV1 : JsonImportableItemBase, IImportableScript, IJsonContainerItem
     {
         /// <summary>
         /// Gets or sets the filepath the script was exported from

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GALMEZA.TestExecutive.Importing.Enums;
 
 namespace GALMEZA.TestExecutive.Importing.Models
 {

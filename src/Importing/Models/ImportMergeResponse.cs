@@ -1,3 +1,5 @@
+using GALMEZA.TestExecutive.Importing.Enums;
+
 namespace GALMEZA.TestExecutive.Importing.Models
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using GALMEZA.TestExecutive.DB;
+using GALMEZA.TestExecutive.Importing.Enums;
 
 namespace GALMEZA.TestExecutive.Importing.Models
 {

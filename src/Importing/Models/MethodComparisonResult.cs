@@ -1,5 +1,6 @@
 using GALMEZA.TestExecutive.Importing.Interfaces;
 using System.Collections.Generic;
+using GALMEZA.TestExecutive.Importing.Enums;
 
 namespace GALMEZA.TestExecutive.Importing.Models
 {

@@ -1,4 +1,5 @@
 using GALMEZA.TestExecutive.DB;
+using GALMEZA.TestExecutive.Importing.Enums;
 using GALMEZA.TestExecutive.Importing.Interfaces;
 using System.Collections.Generic;
 
