@@ -47,7 +47,8 @@ public class ScriptImportTests : ImportTestFiles
         var first = ImportUtilities.ImportScript(Write("p.json", ScriptV0("script", ScriptData("Pump", 1))), db);
         var again = ImportUtilities.ImportScript(Write("p.json", ScriptV0("script", ScriptData("Pump", 1))), db);
         var changed = ImportUtilities.ImportScript(Write("p.json", ScriptV0("script", ScriptData("Pump", 1), channel: "4")), db);
-        var multi = ImportUtilities.ImportScripts([Write("m.json", ScriptV0("scripts", "[" + ScriptData("Pump", 1) + ", " + ScriptData("Fan", 11) + "]"))], db);
+        var batch = ImportUtilities.ImportScripts([Write("p3.json", ScriptV0("script", ScriptData("Pump", 1))),
+            Write("m.json", ScriptV0("scripts", "[" + ScriptData("Pump", 1) + ", " + ScriptData("Fan", 11) + "]"))], db);
 
         Assert.Equal("Pump: Main[1]Ready Measure[2]Measure Channel=3 Limit=Limits/K1", Describe(db, "Pump"));
         Assert.Equal("Ready(state): Main[0]", Describe(db, "Ready"));
@@ -56,7 +57,9 @@ public class ScriptImportTests : ImportTestFiles
             .Concat(again.StateResultsDic.Values.SelectMany(r => r).Select(r => r.Result)), r => Assert.Equal(ImportResult.Reused, r));
         Assert.Equal(4, again.MethodResultsDic.Count + again.DataTableResultsDic.Count + again.StateResultsDic.Count);
         Assert.Equal(("Pump_2", ImportResult.Renamed), (changed.ScriptResults[0].Script.Name, changed.ScriptResults[0].Result));
-        Assert.Equal(new[] { ("Pump", ImportResult.Reused), ("Fan", ImportResult.Created) }, multi.ScriptResults.Select(r => (r.Script.Name, r.Result)));
+        Assert.Equal(new[] { ("Pump", ImportResult.Reused), ("Pump", ImportResult.Reused), ("Fan", ImportResult.Created) },
+            batch.ScriptResults.Select(r => (r.Script.Name, r.Result)));
+        Assert.Equal(2, batch.MethodResultsDic.Single().Value.Count);
         Assert.Equal("Fan: Main[1]Ready Measure[2]Measure Channel=3 Limit=Limits/K1", Describe(db, "Fan"));
         Assert.Equal(["Fan", "Pump", "Pump_2"], ModelKeys(db));
     }
