@@ -134,9 +134,13 @@ namespace GALMEZA.TestExecutive.Importing
             foreach (var keyData in compatibleData.KeyDataList)
             {
                 var existingKey = keys.FirstOrDefault(k => k.Value == keyData.Value);
-                var keyResponse = existingKey == null ? null
-                    : HasSameValues(existingKey, keyData, compatibleData.CommonColumns) ? KeyMergeResponse.CreateEqualResponse(existingKey)
-                    : KeyMergeResponse.CreateIncompatibleResponse(NameConditions.GetValidName(keyData.Value, n => keys.Any(k => k.Value == n)));
+                KeyMergeResponse keyResponse = null;
+                if (existingKey != null)
+                {
+                    keyResponse = HasSameValues(existingKey, keyData, compatibleData.CommonColumns)
+                        ? KeyMergeResponse.CreateEqualResponse(existingKey)
+                        : KeyMergeResponse.CreateIncompatibleResponse(NameConditions.GetValidName(keyData.Value, n => keys.Any(k => k.Value == n)));
+                }
                 if (keyResponse?.MergeCond == ImportMergeResult.Consistent)
                 {
                     importedRowByKey[keyResponse.ConsistentKeyData] = keyData;
