@@ -22,7 +22,7 @@ public class TestLogger : TestLoggerBase
     /// <param name="message">The message to log.</param>
     /// <param name="severity">The message severity.</param>
     public override void AddLogEntry(int id, string message,
-        TestLogMessageSeverity severity = TestLogMessageSeverity.Information)
+        TestLogMessageSeverity severity = TestLogMessageSeverity.Info)
     {
     }
 
@@ -30,7 +30,7 @@ public class TestLogger : TestLoggerBase
     /// Discards the message as well; this logger records nothing.
     /// </summary>
     public override void AddLogEntry(string message,
-        TestLogMessageSeverity severity = TestLogMessageSeverity.Information)
+        TestLogMessageSeverity severity = TestLogMessageSeverity.Info)
     {
     }
 

@@ -1,4 +1,5 @@
 using GALMEZA.TestExecutive.DB;
+using GALMEZA.TestExecutive.DB.Models;
 using GALMEZA.TestExecutive.Core.Interfaces;
 using GALMEZA.TestExecutive.Models;
 using GALMEZA.TestExecutive.Tests;

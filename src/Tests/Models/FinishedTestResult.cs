@@ -29,7 +29,7 @@ public sealed class FinishedTestResult
         Passed = run.Passed;
         ErrorDetails = run.ErrorDetails;
         StartTime = run.StartTime;
-        EndTime = run.EndTime;
+        EndTime = run.EndTime.Value;
         DurationInSeconds = run.DurationInSeconds;
         StepResults = VirtualNestResult.SnapshotResults(results);
         // States are materialized once into a read-only array, so the source sequence is

@@ -32,12 +32,12 @@ namespace GALMEZA.TestExecutive.Tests.Navigation
 
         #region Execution Navigation
 
-        public void SetInconsistency(bool inconsistency)
+        public void SetInconsistency(bool hasInconsistency)
         {
             // An unchanged value returns early, so the callback fires only on a real transition.
-            if (HasInconsistentState.Equals(inconsistency)) return;
+            if (HasInconsistentState.Equals(hasInconsistency)) return;
 
-            HasInconsistentState = inconsistency;
+            HasInconsistentState = hasInconsistency;
             CheckCallback();
         }
 
