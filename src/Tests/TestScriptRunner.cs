@@ -371,7 +371,7 @@ namespace GALMEZA.TestExecutive.Tests
                 stateRun?.ErrorDetails ?? runner.ErrorMessage,
                 VirtualNestResult.SnapshotResults(runner.ExecutionResults)) with
             {
-                ScriptId = requestingStep.State?.Id ?? requestingStep.StateId
+                ScriptId = runner.ScriptToRun.Id
             };
             InspectionEvidenceChanged();
         }
@@ -445,6 +445,7 @@ namespace GALMEZA.TestExecutive.Tests
             // step skip its enter.
             _stateTraveler.ResetTravel();
             this.StateResultManager.Clear();
+            LastExitSequenceInSeconds = null;
 
             base.CleanResourcesBeforeRun();
         }

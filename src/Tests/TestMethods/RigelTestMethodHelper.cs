@@ -15,14 +15,15 @@ internal static class RigelTestMethodHelper
     {
         // Save to Variables
         string varSaveName = parameters.GetStepParameterValue("Save to Variable");
-        int varStartIndex = parameters.GetStepParameterValue<int>("Position to Save");
-        int varSize = parameters.GetStepParameterValue<int>("Size to Save");
 
         // No variable name means saving is turned off for this step, even when the reply is empty.
         if (string.IsNullOrEmpty(varSaveName))
         {
             return;
         }
+
+        int varStartIndex = parameters.GetStepParameterValue<int>("Position to Save");
+        int varSize = parameters.GetStepParameterValue<int>("Size to Save");
 
         if (rx.Length == 0)
         {
