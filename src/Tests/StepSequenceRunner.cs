@@ -178,7 +178,7 @@ namespace GALMEZA.TestExecutive.Tests
         /// <inheritdoc/>
         public bool Pause()
         {
-            if (!StartTime.HasValue || Finished)
+            if (!_running || Finished)
             {
                 return false;
             }
