@@ -1,6 +1,4 @@
-using GALMEZA.CommonModels.Enums.TestRuns;
 using GALMEZA.CommonModels.TestRuns.Panel;
-using GALMEZA.Config.TestExecutive;
 using GALMEZA.TestExecutive.DB;
 using GALMEZA.TestExecutive.DB.Models;
 using GALMEZA.TestExecutive.Tests.Models;

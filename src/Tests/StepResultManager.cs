@@ -2,6 +2,7 @@ using System.Diagnostics;
 using GALMEZA.CommonModels.Tests;
 using GALMEZA.TestExecutive.DB;
 using GALMEZA.TestExecutive.DB.Models;
+using GALMEZA.TestExecutive.Tests.Models;
 
 namespace GALMEZA.TestExecutive.Tests
 {
@@ -163,6 +164,21 @@ namespace GALMEZA.TestExecutive.Tests
                     .Where(result => !onlyReported || result.Step.ReportResults)
                     .OrderBy(result => result.Position)
                     .ToList();
+            }
+        }
+
+        /// <summary>
+        /// Gets a read-only copy of the top-level results, each with its children, for inspection.
+        /// </summary>
+        public IReadOnlyList<VirtualNestStepResult> GetInspectionSnapshot()
+        {
+            lock (_lock)
+            {
+                return _results.Values
+                    .Where(result => result.Parent == null)
+                    .OrderBy(result => result.Position)
+                    .Select(result => new VirtualNestStepResult(result))
+                    .ToArray();
             }
         }
 

@@ -1,19 +1,11 @@
 using GALMEZA.CommonModels.TestRuns;
 using GALMEZA.CommonModels.TestRuns.Panel;
 using GALMEZA.Extensions;
-using GALMEZA.Hardware;
-using GALMEZA.Hardware.ComPort;
 using GALMEZA.MVVM;
-using GALMEZA.TestExecutive.States;
 using GALMEZA.TestExecutive.Tests.Enums;
 using GALMEZA.TestExecutive.DB;
-using GALMEZA.TestExecutive.DB.Enums;
 using GALMEZA.TestExecutive.DB.Models;
 using GALMEZA.TestExecutive.Core;
-using GALMEZA.TestExecutive.Core.Attributes;
-using GALMEZA.TestExecutive.Core.Exceptions;
-using GALMEZA.TestExecutive.Tests.Exceptions;
-using GALMEZA.TestExecutive.Core.Extensions;
 using GALMEZA.TestExecutive.Core.Interfaces;
 using GALMEZA.TestExecutive.Tests.Interfaces;
 using GALMEZA.TestExecutive.Tests.Models;
@@ -21,21 +13,14 @@ using GALMEZA.TestExecutive.Interfaces.Tests;
 using GALMEZA.TestExecutive.Core.Models;
 using GALMEZA.TestExecutive.Core.Variable;
 using GALMEZA.TestExecutive.Core.Barcode;
-using GALMEZA.TestExecutive.Core.Models.States;
 using GALMEZA.TestExecutive.Core.Models.Tests;
-using GALMEZA.TestExecutive.Core.Scripts;
-using GALMEZA.TestExecutive.MachineHardware;
-using GALMEZA.TestExecutive.MachineHardware.TowerLight;
 using GALMEZA.TestExecutive.Services;
 using GALMEZA.TestExecutive.Utilities;
-using GALMEZA.Utilities.Common;
-using GALMEZA.Utilities.Common.Extensions;
 using System.Data;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.CompilerServices;
-using INIFileParser;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 
@@ -265,7 +250,7 @@ namespace GALMEZA.TestExecutive.Tests
                 ServiceManager = source.ServiceManager,
                 ModelProvider = source.ModelProvider,
                 TestLogger = new TestLogger(),
-                TestStatusContainer = new PanelWorkerStatus()
+                TestStatusContainer = new PanelWorkerStatus(source.TestStatusContainer)
             };
         }
         private static ITestVariableManager CopyPanelVariables(ITestMethodsResources source)
@@ -485,7 +470,7 @@ namespace GALMEZA.TestExecutive.Tests
                     _cancellationTokenSource = null;
                     _panelStopped.TrySetResult();
                     // Any result other than an explicit pass, including no result, reports Failed.
-                    var status = panel.FinalizedResult?.Passed == true ? ScriptRunnerStatus.Ended : ScriptRunnerStatus.Failed;
+                    var status = panel.FinalizedResult?.Passed == true ? ScriptRunnerStatus.Passed : ScriptRunnerStatus.Failed;
                     SetStatusAndProgress(status, 100);
                 }
                 EventSequenceEnd?.Invoke(this);

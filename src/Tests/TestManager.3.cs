@@ -71,7 +71,7 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
                 if (result != null) PublishInspection(inspectionPanel, createdRunner, inspectionUnit);
                 WaitForPanelResume(allowPause, token);
             },
-            requestCancellationToken: token, logger: resources.TestLogger);
+            cancellationToken: token, logger: resources.TestLogger);
             createdRunner.InspectionEvidenceChanged = () => PublishInspection(inspectionPanel, createdRunner, inspectionUnit);
             return createdRunner;
         }

@@ -93,7 +93,7 @@ namespace GALMEZA.TestExecutive.Tests
             // changes publish its results.
             if (args.PropertyName != nameof(VirtualNestContext.State) ||
                 sender is not VirtualNestContext unit ||
-                unit.State == VirtualNestExecutionState.Unassigned ||
+                unit.State == VirtualNestExecutionState.Pending ||
                 unit.State == VirtualNestExecutionState.Running)
             {
                 return;

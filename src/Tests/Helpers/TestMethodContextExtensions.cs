@@ -16,8 +16,8 @@ public static class TestMethodContextExtensions
     {
         ArgumentNullException.ThrowIfNull(methods);
 
-        // Returns null when the status container is not a panel manager or has no panel.
-        return (methods.TestStatusContainer as IPanelTestManager)?.Panel?.CurrentGroupKey;
+        // Returns null when the status container leads to no panel.
+        return GetPanel(methods)?.CurrentGroupKey;
     }
 
     /// <summary>
@@ -36,7 +36,18 @@ public static class TestMethodContextExtensions
         }
 
         // SingleOrDefault throws if two nests share the index and yields null when none matches.
-        return (methods.TestStatusContainer as IPanelTestManager)?.Panel?.VirtualNests
+        return GetPanel(methods)?.VirtualNests
             .SingleOrDefault(unit => unit.VirtualNestIndex == virtualNestIndex);
     }
+
+    /// <summary>
+    /// A panel runner's methods hold the runner's own status container, which leads to the panel; others
+    /// hold the panel manager itself.
+    /// </summary>
+    private static PanelContext? GetPanel(TestMethodResourceContainer methods) => methods.TestStatusContainer switch
+    {
+        PanelWorkerStatus worker => worker.Panel,
+        IPanelTestManager manager => manager.Panel,
+        _ => null
+    };
 }

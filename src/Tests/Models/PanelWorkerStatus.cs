@@ -1,0 +1,29 @@
+using GALMEZA.TestExecutive.Core.Interfaces;
+using GALMEZA.TestExecutive.Interfaces.Tests;
+
+namespace GALMEZA.TestExecutive.Tests.Models;
+
+/// <summary>
+/// The status container of one panel runner (unit, setup, teardown or orchestration): it keeps the
+/// runner's methods away from the manager itself but still leads them to the panel being run.
+/// </summary>
+public sealed class PanelWorkerStatus : ITestStatusContainer
+{
+    private readonly ITestStatusContainer _owner;
+
+    /// <param name="owner">The status container of the resources the runner's were made from.</param>
+    public PanelWorkerStatus(ITestStatusContainer owner)
+    {
+        _owner = owner;
+    }
+
+    /// <summary>
+    /// Gets the panel the runner belongs to, or null outside a panel.
+    /// </summary>
+    public PanelContext? Panel => _owner switch
+    {
+        PanelWorkerStatus worker => worker.Panel,
+        IPanelTestManager manager => manager.Panel,
+        _ => null
+    };
+}
