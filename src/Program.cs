@@ -1,8 +1,17 @@
 using System;
+using System.Reflection;
 using GALMEZA.CommonModels.Importing;
+using GALMEZA.TestExecutive.Core.Barcode;
+using GALMEZA.TestExecutive.Core.Interfaces;
+using GALMEZA.TestExecutive.Core.Models;
+using GALMEZA.TestExecutive.DB;
+using GALMEZA.TestExecutive.DB.Interfaces;
 using GALMEZA.TestExecutive.DB.Services;
 using GALMEZA.TestExecutive.Importing;
 using GALMEZA.TestExecutive.Importing.Models;
+using GALMEZA.TestExecutive.Models;
+using GALMEZA.TestExecutive.Reporting;
+using GALMEZA.TestExecutive.Tests;
 
 namespace GALMEZA.TestExecutive
 {
@@ -13,6 +22,9 @@ namespace GALMEZA.TestExecutive
     {
         private const string Usage = "Usage: GALMEZA.TestExecutive <command> [arguments]";
         private const string ImportUsage = "Usage: GALMEZA.TestExecutive import <file>...";
+        private const string RunUsage = "Usage: GALMEZA.TestExecutive run <script name> <serial> [--methods <assembly.dll>]";
+        private const string PanelUsage = "Usage: GALMEZA.TestExecutive panel <script name> <unit serial>... [--methods <assembly.dll>]";
+        private const string MethodsOption = "--methods";
 
         /// <summary>
         /// Runs the command named by the first argument and returns the exit code.
@@ -20,6 +32,8 @@ namespace GALMEZA.TestExecutive
         public static int Main(string[] args)
         {
             if (args.Length > 0 && args[0] == "import") return Import(args[1..]);
+            if (args.Length > 0 && args[0] == "run") return Run(args[1..]);
+            if (args.Length > 0 && args[0] == "panel") return RunPanel(args[1..]);
 
             Console.Error.WriteLine(Usage);
             return 2;
@@ -78,6 +92,115 @@ namespace GALMEZA.TestExecutive
                         .Concat(scripts.DataTableResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.DataTable, e.Key.Name, r.Result))));
                 default:
                     return [];
+            }
+        }
+
+        /// <summary>
+        /// Runs the named script on one nest for the serial, with the method packages of the assembly, and
+        /// prints the run's report.
+        /// </summary>
+        /// <returns>0 when the run passed, 1 when it failed, 2 when it could not start.</returns>
+        private static int Run(string[] args)
+        {
+            if (!TryReadStartArguments(args, out var scriptName, out var serials, out var methodsPath) || serials.Length != 1)
+            {
+                Console.Error.WriteLine(RunUsage);
+                return 2;
+            }
+
+            using var contextManager = new SimpleTEContextManager();
+            if (!TryFindStart(contextManager.Context, scriptName, methodsPath, out var script, out var packageTypes)) return 2;
+
+            var manager = new TestManager(0, contextManager) { SerialCode = serials[0] };
+            foreach (var type in packageTypes)
+            {
+                manager.RegisterTestMethods((IExplicitTestMethods)Activator.CreateInstance(type));
+            }
+            manager.LoadScript(script.Id, false, false);
+            manager.StartOrContinueRun();
+            Console.WriteLine(TEReportUtilities.GenerateTestRunReport(manager.LastRun, ReportGenerationOption.AllTests));
+            return manager.LastRun.Passed ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Runs the named script on one nest as a panel of the unit serials, each unit with its own method
+        /// packages, and prints each unit's serial and verdict.
+        /// </summary>
+        /// <returns>0 when every unit passed, 1 when one failed, 2 when the panel could not start.</returns>
+        private static int RunPanel(string[] args)
+        {
+            if (!TryReadStartArguments(args, out var scriptName, out var serials, out var methodsPath) || serials.Length == 0)
+            {
+                Console.Error.WriteLine(PanelUsage);
+                return 2;
+            }
+
+            using var contextManager = new SimpleTEContextManager();
+            if (!TryFindStart(contextManager.Context, scriptName, methodsPath, out var script, out var packageTypes)) return 2;
+
+            var manager = new TestManager(0, contextManager);
+            foreach (var type in packageTypes)
+            {
+                manager.RegisterTestMethodsFactory(() => (IExplicitTestMethods)Activator.CreateInstance(type));
+            }
+            manager.LoadScript(script.Id, false, false);
+            try
+            {
+                var plan = manager.CreateFullScriptPanelPlan();
+                manager.BeginPanel(ResolvedPanelScan.CreateForNest(script.Id, manager.Nest, plan.Portion, serials), plan);
+            }
+            catch (ArgumentException ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                return 2;
+            }
+
+            var result = manager.RunPanelAsync().GetAwaiter().GetResult();
+            foreach (var unit in result.VirtualNests)
+            {
+                Console.WriteLine($"{unit.SerialCode}: {(unit.Passed == true ? "PASSED" : "FAILED")} {unit.ErrorDetails}".TrimEnd());
+            }
+            if (result.ErrorDetails != null) Console.WriteLine(result.ErrorDetails);
+            return result.Passed ? 0 : 1;
+        }
+
+        private static bool TryReadStartArguments(string[] args, out string scriptName, out string[] serials, out string methodsPath)
+        {
+            var methodsAt = Array.IndexOf(args, MethodsOption);
+            methodsPath = methodsAt >= 0 && methodsAt + 1 < args.Length ? args[methodsAt + 1] : null;
+            var operands = methodsAt >= 0 ? args[..methodsAt].Concat(args[(methodsAt + 2)..]).ToArray() : args;
+            scriptName = operands.FirstOrDefault();
+            serials = operands.Skip(1).ToArray();
+            return scriptName != null && (methodsAt < 0 || methodsPath != null);
+        }
+
+        /// <summary>
+        /// Finds the script by name and the method package classes of the assembly: each class implementing
+        /// IExplicitTestMethods with a parameterless constructor.
+        /// </summary>
+        private static bool TryFindStart(ITEDatabaseService context, string scriptName, string methodsPath,
+            out Script script, out Type[] packageTypes)
+        {
+            packageTypes = [];
+            script = context.Scripts.FirstOrDefault(s => s.Name == scriptName && !s.IsState);
+            if (script == null)
+            {
+                Console.Error.WriteLine($"Script '{scriptName}' does not exist.");
+                return false;
+            }
+
+            if (methodsPath == null) return true;
+            try
+            {
+                packageTypes = Assembly.LoadFrom(Path.GetFullPath(methodsPath)).GetTypes()
+                    .Where(t => t.IsClass && !t.IsAbstract && typeof(IExplicitTestMethods).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                    .ToArray();
+                return true;
+            }
+            catch (Exception ex) when (ex is IOException or BadImageFormatException or ReflectionTypeLoadException)
+            {
+                Console.Error.WriteLine($"Method packages '{methodsPath}' could not be loaded: {ex.Message}");
+                return false;
             }
         }
     }
