@@ -168,16 +168,19 @@ namespace GALMEZA.TestExecutive.Tests
         }
 
         /// <summary>
-        /// Gets a read-only copy of the top-level results, each with its children, for inspection.
+        /// Gets a read-only copy of every result for inspection, parents before their children.
         /// </summary>
         public IReadOnlyList<VirtualNestStepResult> GetInspectionSnapshot()
         {
+            static IEnumerable<VirtualNestStepResult> Flatten(VirtualNestStepResult result) =>
+                result.Children.SelectMany(Flatten).Prepend(result);
+
             lock (_lock)
             {
                 return _results.Values
                     .Where(result => result.Parent == null)
                     .OrderBy(result => result.Position)
-                    .Select(result => new VirtualNestStepResult(result))
+                    .SelectMany(result => Flatten(new VirtualNestStepResult(result)))
                     .ToArray();
             }
         }
