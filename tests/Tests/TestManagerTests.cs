@@ -91,9 +91,15 @@ public class TestManagerTests : ImportTestFiles
         var events = new List<string>();
         manager.EventSequenceStart += _ => events.Add("start");
         manager.EventSequenceEnd += m => events.Add("end " + m.IsBusy);
+        var demo = db.Scripts.Single(s => s.Name == "Demo").Id;
+        var bare = new TestManager(1, new SimpleTEContextManager(db));
+        bare.LoadScript(demo);
         manager.RegisterTestMethods(_methods);
-        manager.LoadScript(db.Scripts.Single(s => s.Name == "Demo").Id);
+        manager.LoadScript(demo);
 
+        // Preparing checks that every step's method is registered.
+        Assert.Contains("<Measure> of step 'Low'", Assert.Throws<InvalidOperationException>(() => bare.PrepareOrdinaryRun()).Message);
+        manager.PrepareOrdinaryRunAsync().GetAwaiter().GetResult();
         Assert.True(manager.StartOrContinueRun());
 
         Assert.False(manager.LastRun.Passed);
