@@ -857,6 +857,12 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
         if (!runner.Finished)
         {
             IsBusy = false;
+            // A cancel that came while the run was stopping finds it paused only now.
+            if (_cancellationTokenSource?.IsCancellationRequested == true)
+            {
+                ResumeRun(ScriptOperation.Continue);
+            }
+
             return;
         }
 
