@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
 using GALMEZA.CommonModels.Importing;
+using GALMEZA.Hardware;
+using GALMEZA.Settings.Manager;
 using GALMEZA.TestExecutive.Core.Barcode;
 using GALMEZA.TestExecutive.Core.Interfaces;
 using GALMEZA.TestExecutive.Core.Models;
@@ -11,7 +13,11 @@ using GALMEZA.TestExecutive.Importing;
 using GALMEZA.TestExecutive.Importing.Models;
 using GALMEZA.TestExecutive.Models;
 using GALMEZA.TestExecutive.Reporting;
+using GALMEZA.TestExecutive.ScriptChanger;
+using GALMEZA.TestExecutive.TestNotifications;
 using GALMEZA.TestExecutive.Tests;
+using Serilog;
+using Serilog.Events;
 
 namespace GALMEZA.TestExecutive
 {
@@ -22,7 +28,7 @@ namespace GALMEZA.TestExecutive
     {
         private const string Usage = "Usage: GALMEZA.TestExecutive <command> [arguments]";
         private const string ImportUsage = "Usage: GALMEZA.TestExecutive import <file>...";
-        private const string RunUsage = "Usage: GALMEZA.TestExecutive run <script name> <serial> [--methods <assembly.dll>]";
+        private const string RunUsage = "Usage: GALMEZA.TestExecutive run <script name> [<serial>...] [--methods <assembly.dll>]";
         private const string PanelUsage = "Usage: GALMEZA.TestExecutive panel <script name> <unit serial>... [--methods <assembly.dll>]";
         private const string MethodsOption = "--methods";
 
@@ -31,6 +37,7 @@ namespace GALMEZA.TestExecutive
         /// </summary>
         public static int Main(string[] args)
         {
+            Log.Logger = new LoggerConfiguration().WriteTo.Console(standardErrorFromLevel: LogEventLevel.Verbose).CreateLogger();
             if (args.Length > 0 && args[0] == "import") return Import(args[1..]);
             if (args.Length > 0 && args[0] == "run") return Run(args[1..]);
             if (args.Length > 0 && args[0] == "panel") return RunPanel(args[1..]);
@@ -96,13 +103,16 @@ namespace GALMEZA.TestExecutive
         }
 
         /// <summary>
-        /// Runs the named script on one nest for the serial, with the method packages of the assembly, and
-        /// prints the run's report.
+        /// Runs the named script on the station, one nest per serial, with the method packages of the assembly,
+        /// and prints each nest's report. With no serial and barcode reading enabled in the settings, the
+        /// serials of the settings' nests are read by barcode.
         /// </summary>
-        /// <returns>0 when the run passed, 1 when it failed, 2 when it could not start.</returns>
+        /// <returns>0 when every nest passed, 1 when one failed or did not start, 2 when the run could not start.</returns>
         private static int Run(string[] args)
         {
-            if (!TryReadStartArguments(args, out var scriptName, out var serials, out var methodsPath) || serials.Length != 1)
+            var settings = SettingsManager.Instance;
+            if (!TryReadStartArguments(args, out var scriptName, out var serials, out var methodsPath)
+                || (serials.Length == 0 && !settings.BarcodeSettings.Enabled))
             {
                 Console.Error.WriteLine(RunUsage);
                 return 2;
@@ -111,15 +121,57 @@ namespace GALMEZA.TestExecutive
             using var contextManager = new SimpleTEContextManager();
             if (!TryFindStart(contextManager.Context, scriptName, methodsPath, out var script, out var packageTypes)) return 2;
 
-            var manager = new TestManager(0, contextManager) { SerialCode = serials[0] };
-            foreach (var type in packageTypes)
+            var station = new TestManagerService(serials.Length > 0 ? serials.Length : settings.NestCount, contextManager);
+            foreach (TestManager manager in station.TestManagers)
             {
-                manager.RegisterTestMethods((IExplicitTestMethods)Activator.CreateInstance(type));
+                foreach (var type in packageTypes)
+                {
+                    manager.RegisterTestMethods((IExplicitTestMethods)Activator.CreateInstance(type));
+                }
             }
-            manager.LoadScript(script.Id, false, false);
-            manager.StartOrContinueRun();
-            Console.WriteLine(TEReportUtilities.GenerateTestRunReport(manager.LastRun, ReportGenerationOption.AllTests));
-            return manager.LastRun.Passed ? 0 : 1;
+            station.LoadScript(script.Id);
+            if (serials.Length == 0 && !ReadSerials(station, contextManager.Context)) return 1;
+            for (var nest = 0; nest < serials.Length; nest++)
+            {
+                station.SetSingleNestSerialCode(nest, serials[nest]);
+            }
+            if (settings.HttpQuerySettings?.QueryBarcodes == true)
+            {
+                station.AddNotification(new WebExplorerTestNotification(station));
+            }
+
+            var passed = station.RunAllNestsAsync().GetAwaiter().GetResult();
+            foreach (TestManager manager in station.TestManagers)
+            {
+                Console.WriteLine(manager.LastRun != null
+                    ? TEReportUtilities.GenerateTestRunReport(manager.LastRun, ReportGenerationOption.AllTests)
+                    : $"Nest {manager.Nest + 1} did not start: {manager.NestStatus}");
+            }
+            return passed ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Reads a serial per nest with the barcode script changer, which loads another model's script on all
+        /// nests when a barcode calls for it.
+        /// </summary>
+        /// <returns>True if every nest got its serial.</returns>
+        private static bool ReadSerials(TestManagerService station, ITEDatabaseService context)
+        {
+            var stateMachine = new LoggingStateMachine();
+            var scriptChanger = new ScriptChangerSyncNestMultiScanner(new BarcodeService(new ConsoleBarcodeScanner(), station, context));
+            scriptChanger.ConfigureTester(stateMachine, station.GetModelProvider()).GetAwaiter().GetResult();
+            var scans = scriptChanger.ReadBarcode(stateMachine, station, 0).GetAwaiter().GetResult();
+            if (scans.Result is not (BarcodeResult.Ok or BarcodeResult.ChangeModel) || scans.Barcodes.Count != station.NestCount)
+            {
+                Console.Error.WriteLine($"Barcodes refused: {scans.Result}");
+                return false;
+            }
+
+            for (var nest = 0; nest < scans.Barcodes.Count; nest++)
+            {
+                station.SetSingleNestSerialCode(nest, scans.Barcodes[nest]);
+            }
+            return true;
         }
 
         /// <summary>
