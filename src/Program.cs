@@ -1,6 +1,7 @@
 using System;
 using GALMEZA.CommonModels.Importing;
 using GALMEZA.TestExecutive.DB.Services;
+using GALMEZA.TestExecutive.Exporting;
 using GALMEZA.TestExecutive.Importing;
 using GALMEZA.TestExecutive.Importing.Models;
 
@@ -13,6 +14,7 @@ namespace GALMEZA.TestExecutive
     {
         private const string Usage = "Usage: GALMEZA.TestExecutive <command> [arguments]";
         private const string ImportUsage = "Usage: GALMEZA.TestExecutive import <file>...";
+        private const string ExportUsage = "Usage: GALMEZA.TestExecutive export script|state|method|datatable <name> <file.json>";
 
         /// <summary>
         /// Runs the command named by the first argument and returns the exit code.
@@ -20,6 +22,7 @@ namespace GALMEZA.TestExecutive
         public static int Main(string[] args)
         {
             if (args.Length > 0 && args[0] == "import") return Import(args[1..]);
+            if (args.Length > 0 && args[0] == "export") return Export(args[1..]);
 
             Console.Error.WriteLine(Usage);
             return 2;
@@ -79,6 +82,49 @@ namespace GALMEZA.TestExecutive
                 default:
                     return [];
             }
+        }
+
+        /// <summary>
+        /// Writes one item of the database of the settings to a JSON V1 file.
+        /// </summary>
+        /// <returns>0 when the file was written, 1 with the reason printed otherwise.</returns>
+        private static int Export(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.Error.WriteLine(ExportUsage);
+                return 1;
+            }
+
+            var (kind, name, filepath) = (args[0], args[1], args[2]);
+            try
+            {
+                using var context = new TEDatabaseService();
+                switch (kind)
+                {
+                    case "method":
+                        ExportUtilitesV1.ExportMethod(new ExportableItemNameData(name, filepath), context);
+                        break;
+                    case "datatable":
+                        ExportUtilitesV1.ExportDataTable(new ExportableItemNameData(name, filepath), context);
+                        break;
+                    case "script":
+                    case "state":
+                        ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData(name, filepath, kind == "state"), context);
+                        break;
+                    default:
+                        Console.Error.WriteLine(ExportUsage);
+                        return 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine($"Could not export {kind} '{name}': {ex.GetBaseException().Message}");
+                return 1;
+            }
+
+            Console.WriteLine($"Exported {kind} '{name}' to '{filepath}'.");
+            return 0;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace GALMEZA.TestExecutive.Exporting
 
 		public bool CanExportAsParallel { get; }
 
-		public IEnumerable<ExportableItemData<TInput>> InputParams { get; }
+		public IEnumerable<ExportableItemData<TInput>> InputParams { get; protected set; }
 
 		public JsonExporterBase(ExportableItemData<TInput> input, ExportingOptions options = null) : this(new List<ExportableItemData<TInput>>() { input }, options)
 		{
@@ -70,7 +70,7 @@ namespace GALMEZA.TestExecutive.Exporting
 			}
 		}
 
-		public void DoExport()
+		public virtual void DoExport()
 		{
 			// With more than one item the whole list goes to ExportItems. With exactly one it is
 			// exported directly. With none, First() throws InvalidOperationException.
@@ -88,13 +88,26 @@ namespace GALMEZA.TestExecutive.Exporting
 			{
 				// Items run concurrently, so any exception arrives wrapped in an
 				// AggregateException. Two items with the same file path can clash when their files
-				// are opened.
-				Parallel.ForEach(inputParams, inputParam => ParseAndExport(inputParam));
+				// are opened. Once cancellation is requested no further item is started.
+				Parallel.ForEach(inputParams, (inputParam, loopState) =>
+				{
+					if (new ParallelExportingStateMgr(loopState, _cancellationToken).IsStopped())
+					{
+						loopState.Stop();
+						return;
+					}
+					ParseAndExport(inputParam);
+				});
 				return;
 			}
 
+			var stateMgr = new SyncExportingStateMgr(_cancellationToken);
 			foreach (var item in inputParams)
+			{
+				if (stateMgr.IsStopped())
+					return;
 				ParseAndExport(item);
+			}
 		}
 
 		protected void ParseAndExport(ExportableItemData<TInput> inputItem)

@@ -53,7 +53,7 @@ namespace GALMEZA.TestExecutive.Exporting
         public override Script GetItemFromContext(ITEDatabaseService ctx, string itemName)
         {
             return ctx.Get<Script>()
-                .FirstOrDefault(s => s.IsState.Equals(IsState) && s.Name.Equals(itemName, StringComparison.Ordinal));
+                .FirstOrDefault(s => s.IsState.Equals(IsState) && s.Name == itemName);
         }
 
         /// <summary>

@@ -115,9 +115,7 @@ public class TEDatabaseService : DbContext, ITEDatabaseService
     /// <inheritdoc/>
     public IQueryable<TEntity> Get<TEntity>() where TEntity : class
     {
-        // The callers filter with comparisons SQLite queries cannot take (such as string.Equals with a
-        // StringComparison), so the items are read and then filtered in memory.
-        return Set<TEntity>().AsEnumerable().AsQueryable();
+        return Set<TEntity>();
     }
 
     /// <inheritdoc/>

@@ -1,0 +1,32 @@
+using GALMEZA.CommonModels.Interfaces.Progress;
+using System.Threading;
+
+namespace GALMEZA.TestExecutive.Exporting
+{
+    /// <summary>
+    /// How an exporter runs: in parallel or one item after another, with an optional progress
+    /// reporter and a cancellation token.
+    /// </summary>
+    public class ExportingOptions
+    {
+        public bool CanExportAsParallel { get; }
+        public IProgressReporter? ProgressReporter { get; }
+        public CancellationToken CancellationToken { get; }
+
+        /// <summary>
+        /// A null cancellation token falls back to CancellationToken.None.
+        /// </summary>
+        public ExportingOptions(bool canExportAsParallel, IProgressReporter? progressReporter = null,
+                                CancellationToken? cancellationToken = default)
+        {
+            this.CanExportAsParallel = canExportAsParallel;
+            this.ProgressReporter = progressReporter;
+            this.CancellationToken = cancellationToken ?? CancellationToken.None;
+        }
+
+        /// <summary>
+        /// Shared instance: parallel export is on, with no progress reporting and no cancellation.
+        /// </summary>
+        public static readonly ExportingOptions DefaultOptions = new ExportingOptions(canExportAsParallel: true, cancellationToken: CancellationToken.None);
+    }
+}

@@ -1,0 +1,17 @@
+using System.Threading;
+
+namespace GALMEZA.TestExecutive.Exporting.Interfaces
+{
+    /// <summary>
+    /// Tells an export loop whether it has to stop before the next item.
+    /// </summary>
+    public interface IExportingStateMgr
+    {
+        CancellationToken Token { get; }
+
+        /// <summary>
+        /// True when no further item may be exported.
+        /// </summary>
+        bool IsStopped();
+    }
+}
