@@ -75,7 +75,7 @@ namespace GALMEZA.TestExecutive
                 case DataTableImportResult table:
                     return [(kind, table.ResultObj.Name, table.Result)];
                 case ImportedScriptsData scripts:
-                    return scripts.ScriptResults.Select(r => (kind, r.Script.Name, r.Result))
+                    return scripts.ScriptResults.Select(r => (r.Script.IsState ? ImportableEntityType.State : kind, r.Script.Name, r.Result))
                         .Concat(scripts.StateResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.State, e.Key.Name, r.Result))))
                         .Concat(scripts.MethodResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.Method, e.Key.Name, r.Result))))
                         .Concat(scripts.DataTableResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.DataTable, e.Key.Name, r.Result))));

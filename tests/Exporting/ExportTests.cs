@@ -111,7 +111,7 @@ public class ExportTests : ImportTestFiles
             Assert.Equal((pump, ready, "K1=V:4"), (Tree(copy, "Pump"), Tree(copy, "Ready"), Rows(copy, "Limits")));
         }
         using var stateCopy = OpenDb("state.db");
-        ImportUtilities.ImportScript(state, stateCopy, new ScriptImportingOptions(true, true, ImportingOptions.DefaultOptions));
+        ImportUtilities.ImportIniOrJson(state, stateCopy);
         Assert.Equal(ready, Tree(stateCopy, "Ready"));
     }
 

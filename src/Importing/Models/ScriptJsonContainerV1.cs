@@ -79,10 +79,11 @@ namespace GALMEZA.TestExecutive.Importing.Models
         /// <summary>
         /// Builds the importable content.
         /// </summary>
-        /// <param name="areStates">Whether the script of the file is imported as a state.</param>
+        /// <param name="areStates">Whether the script of the file is imported as a state; a file that holds a
+        /// state stays one.</param>
         public IImportableIndependentScript ToImportableItem(bool areStates)
         {
-            ParsedItem.IsState = areStates;
+            ParsedItem.IsState |= areStates;
             foreach (var state in States)
             {
                 state.IsState = true;
