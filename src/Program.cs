@@ -9,6 +9,7 @@ using GALMEZA.TestExecutive.Core.Models;
 using GALMEZA.TestExecutive.DB;
 using GALMEZA.TestExecutive.DB.Interfaces;
 using GALMEZA.TestExecutive.DB.Services;
+using GALMEZA.TestExecutive.Exporting;
 using GALMEZA.TestExecutive.Importing;
 using GALMEZA.TestExecutive.Importing.Models;
 using GALMEZA.TestExecutive.Models;
@@ -31,6 +32,7 @@ namespace GALMEZA.TestExecutive
         private const string RunUsage = "Usage: GALMEZA.TestExecutive run <script name> [<serial>...] [--methods <assembly.dll>]";
         private const string PanelUsage = "Usage: GALMEZA.TestExecutive panel <script name> <unit serial>... [--methods <assembly.dll>]";
         private const string MethodsOption = "--methods";
+        private const string ExportUsage = "Usage: GALMEZA.TestExecutive export script|state|method|datatable <name> <file.json>";
 
         /// <summary>
         /// Runs the command named by the first argument and returns the exit code.
@@ -41,6 +43,7 @@ namespace GALMEZA.TestExecutive
             if (args.Length > 0 && args[0] == "import") return Import(args[1..]);
             if (args.Length > 0 && args[0] == "run") return Run(args[1..]);
             if (args.Length > 0 && args[0] == "panel") return RunPanel(args[1..]);
+            if (args.Length > 0 && args[0] == "export") return Export(args[1..]);
 
             Console.Error.WriteLine(Usage);
             return 2;
@@ -93,7 +96,7 @@ namespace GALMEZA.TestExecutive
                 case DataTableImportResult table:
                     return [(kind, table.ResultObj.Name, table.Result)];
                 case ImportedScriptsData scripts:
-                    return scripts.ScriptResults.Select(r => (kind, r.Script.Name, r.Result))
+                    return scripts.ScriptResults.Select(r => (r.Script.IsState ? ImportableEntityType.State : kind, r.Script.Name, r.Result))
                         .Concat(scripts.StateResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.State, e.Key.Name, r.Result))))
                         .Concat(scripts.MethodResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.Method, e.Key.Name, r.Result))))
                         .Concat(scripts.DataTableResultsDic.SelectMany(e => e.Value.Select(r => (ImportableEntityType.DataTable, e.Key.Name, r.Result))));
@@ -121,7 +124,7 @@ namespace GALMEZA.TestExecutive
             using var contextManager = new SimpleTEContextManager();
             if (!TryFindStart(contextManager.Context, scriptName, methodsPath, out var script, out var packageTypes)) return 2;
 
-            var station = new TestManagerService(serials.Length > 0 ? serials.Length : settings.NestCount, contextManager);
+            var station = new TestManagerService(serials.Length > 0 ? serials.Length : settings.NestCount, () => new SimpleTEContextManager());
             foreach (TestManager manager in station.TestManagers)
             {
                 foreach (var type in packageTypes)
@@ -254,6 +257,49 @@ namespace GALMEZA.TestExecutive
                 Console.Error.WriteLine($"Method packages '{methodsPath}' could not be loaded: {ex.Message}");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Writes one item of the database of the settings to a JSON V1 file.
+        /// </summary>
+        /// <returns>0 when the file was written, 1 with the reason printed otherwise.</returns>
+        private static int Export(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.Error.WriteLine(ExportUsage);
+                return 1;
+            }
+
+            var (kind, name, filepath) = (args[0], args[1], args[2]);
+            try
+            {
+                using var context = new TEDatabaseService();
+                switch (kind)
+                {
+                    case "method":
+                        ExportUtilitesV1.ExportMethod(new ExportableItemNameData(name, filepath), context);
+                        break;
+                    case "datatable":
+                        ExportUtilitesV1.ExportDataTable(new ExportableItemNameData(name, filepath), context);
+                        break;
+                    case "script":
+                    case "state":
+                        ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData(name, filepath, kind == "state"), context);
+                        break;
+                    default:
+                        Console.Error.WriteLine(ExportUsage);
+                        return 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine($"Could not export {kind} '{name}': {ex.GetBaseException().Message}");
+                return 1;
+            }
+
+            Console.WriteLine($"Exported {kind} '{name}' to '{filepath}'.");
+            return 0;
         }
     }
 }

@@ -21,12 +21,13 @@ public class TestManagerService : ITestManagerService
     /// Creates a station with a test manager per nest.
     /// </summary>
     /// <param name="nestCount">The number of nests.</param>
-    /// <param name="contextManager">Hands out the database context scripts are loaded from.</param>
-    public TestManagerService(int nestCount, ITEContextManager contextManager)
+    /// <param name="createContextManager">Creates, for each nest, the manager of the database context its
+    /// scripts are loaded from: the nests run on their own threads, so each has its own.</param>
+    public TestManagerService(int nestCount, Func<ITEContextManager> createContextManager)
     {
         if (nestCount < 1)
             throw new ArgumentOutOfRangeException(nameof(nestCount), "A station has one nest at least.");
-        _testManagers = Enumerable.Range(0, nestCount).Select(nest => new TestManager(nest, contextManager)).ToList();
+        _testManagers = Enumerable.Range(0, nestCount).Select(nest => new TestManager(nest, createContextManager())).ToList();
     }
 
     /// <inheritdoc/>

@@ -35,7 +35,7 @@ public class StationTests : ImportTestFiles
 
     private TestManagerService Station(int nests, params string[] serials)
     {
-        var station = new TestManagerService(nests, new SimpleTEContextManager(_db));
+        var station = new TestManagerService(nests, () => new SimpleTEContextManager(OpenDb()));
         foreach (TestManager manager in station.TestManagers)
             manager.RegisterTestMethods(new UnitMethods());
         Assert.True(station.LoadScript(_db.Scripts.Single(s => s.Name == "Alpha").Id));
