@@ -8,10 +8,8 @@ namespace GALMEZA.TestExecutive.Core.Helpers
     /// </summary>
     public class WebXplorerQueryHelper : IWebXplorerQueryHelper
     {
-        /// <summary>
-        /// The result text the server gives for a unit that passed.
-        /// </summary>
-        public const string PassedResult = "PASSED";
+        // The result text the server gives for a unit that passed.
+        private const string PassedResult = "PASSED";
 
         private static readonly HttpClient Client = new() { Timeout = TimeSpan.FromSeconds(10) };
 
