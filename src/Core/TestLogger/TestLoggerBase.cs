@@ -12,14 +12,6 @@ public abstract class TestLoggerBase : ITestLogger
     private readonly List<TestLogMessage> _entries = [];
 
     /// <summary>
-    /// Gets a copy of the logged entries, in the order they were added.
-    /// </summary>
-    public IReadOnlyList<TestLogMessage> Entries
-    {
-        get { lock (_lock) return _entries.ToArray(); }
-    }
-
-    /// <summary>
     /// Adds an entry with a given id.
     /// </summary>
     public virtual void AddLogEntry(int id, string message, TestLogMessageSeverity severity = TestLogMessageSeverity.Info)
