@@ -9,15 +9,6 @@ namespace GALMEZA.TestExecutive.Tests
     {
         private readonly Stopwatch _stopwatch = new();
 
-        /// <param name="auto">Whether the timer starts at once.</param>
-        public StepResultTimer(bool auto = true)
-        {
-            if (auto)
-            {
-                Start();
-            }
-        }
-
         /// <summary>
         /// Gets the method time recorded by <see cref="SetStepExecutionTime"/>, in milliseconds.
         /// </summary>
@@ -43,6 +34,6 @@ namespace GALMEZA.TestExecutive.Tests
         /// <summary>
         /// Creates a timer that never ran, for attempts whose method was not called.
         /// </summary>
-        public static StepResultTimer CreateStoppedTimer() => new(auto: false);
+        public static StepResultTimer CreateStoppedTimer() => new();
     }
 }

@@ -428,7 +428,7 @@ namespace GALMEZA.TestExecutive.Tests
 
             var startTime = DateTime.Now;
             ExecutionResults.StartAttempt(step);
-            var attempt = RunStep(step, new StepResultTimer(auto: false));
+            var attempt = RunStep(step, new StepResultTimer());
             if (step.Id == FirstStep.Id)
                 _firstStepAttempt = attempt;
 
