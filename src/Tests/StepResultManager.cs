@@ -60,7 +60,8 @@ namespace GALMEZA.TestExecutive.Tests
         }
 
         /// <summary>
-        /// Adds an attempt to the result of its step, creating the result on the first attempt.
+        /// Adds an attempt begun with <see cref="StartAttempt"/> to the result of its step, creating the result on the
+        /// first attempt.
         /// </summary>
         /// <param name="attempt">The attempt.</param>
         /// <param name="startTime">When the attempt started.</param>
@@ -72,7 +73,6 @@ namespace GALMEZA.TestExecutive.Tests
             var step = attempt.Step;
             lock (_lock)
             {
-                StartAttempt(step);
                 if (!_results.TryGetValue(step.Id, out var result))
                 {
                     result = new StepResult
