@@ -18,11 +18,6 @@ public class Script : IKeyData, INameData
     public string Name { get; set; }
 
     /// <summary>
-    /// The description of the script.
-    /// </summary>
-    public string Description { get; set; }
-
-    /// <summary>
     /// Whether the script is a state that steps enter.
     /// </summary>
     public bool IsState { get; set; }

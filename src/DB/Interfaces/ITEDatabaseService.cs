@@ -10,23 +10,14 @@ public interface ITEDatabaseService : IDisposable
     /// <summary>The scripts and states.</summary>
     DbSet<Script> Scripts { get; }
 
-    /// <summary>The steps of all scripts.</summary>
-    DbSet<Step> Steps { get; }
-
     /// <summary>The test methods.</summary>
     DbSet<Method> Methods { get; }
 
     /// <summary>The parameters of all methods.</summary>
     DbSet<MethodParameter> MethodParameters { get; }
 
-    /// <summary>The parameter values of all steps.</summary>
-    DbSet<ParameterValue> ParameterValues { get; }
-
     /// <summary>The data tables.</summary>
     DbSet<DataTable> DataTables { get; }
-
-    /// <summary>The columns of all data tables.</summary>
-    DbSet<Column> Columns { get; }
 
     /// <summary>The cells of all data tables.</summary>
     DbSet<Data> Data { get; }
