@@ -15,7 +15,5 @@ public enum ImportResult
     /// <summary>An existing item was merged with the imported one.</summary>
     Merged,
     /// <summary>The item was stored under another name.</summary>
-    Renamed,
-    /// <summary>The import failed.</summary>
-    Failed
+    Renamed
 }

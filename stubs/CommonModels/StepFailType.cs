@@ -17,7 +17,5 @@ public enum StepFailType
     /// <summary>A sequence run by the step (such as entering a state) failed.</summary>
     SequenceFail,
     /// <summary>The script is not valid for this version, e.g. a state inside a state.</summary>
-    VersioningError,
-    /// <summary>The step ran out of time.</summary>
-    Timeout
+    VersioningError
 }

@@ -8,10 +8,10 @@ namespace GALMEZA.Databases.Models;
 public class DbNameAddConditions
 {
     /// <summary>The text between the name and its number.</summary>
-    public string Separator { get; set; } = "_";
+    private const string Separator = "_";
 
     /// <summary>The first number tried.</summary>
-    public int FirstIndex { get; set; } = 2;
+    private const int FirstIndex = 2;
 
     /// <summary>The conditions used when none is given.</summary>
     public static DbNameAddConditions Default => new();

@@ -11,10 +11,10 @@ namespace GALMEZA.Settings.Manager;
 public class SettingsManager
 {
     /// <summary>The environment variable that names the settings file.</summary>
-    public const string SettingsFileVariable = "TE_SETTINGS";
+    private const string SettingsFileVariable = "TE_SETTINGS";
 
     /// <summary>The settings file used when the environment variable is not set.</summary>
-    public const string DefaultSettingsFile = "TestExecutive.settings.json";
+    private const string DefaultSettingsFile = "TestExecutive.settings.json";
 
     private static readonly object InstanceLock = new();
     private static SettingsManager _instance;
@@ -58,7 +58,7 @@ public class SettingsManager
     /// working folder.
     /// </summary>
     /// <returns>The settings file path.</returns>
-    public static string GetSettingsFilePath()
+    private static string GetSettingsFilePath()
     {
         var path = Environment.GetEnvironmentVariable(SettingsFileVariable);
         return string.IsNullOrWhiteSpace(path) ? Path.Combine(Directory.GetCurrentDirectory(), DefaultSettingsFile) : path;
@@ -69,21 +69,10 @@ public class SettingsManager
     /// </summary>
     /// <param name="path">The settings file path.</param>
     /// <returns>The settings.</returns>
-    public static SettingsManager Load(string path)
+    private static SettingsManager Load(string path)
     {
         if (!File.Exists(path)) return new SettingsManager();
 
         return JsonConvert.DeserializeObject<SettingsManager>(File.ReadAllText(path)) ?? new SettingsManager();
-    }
-
-    /// <summary>
-    /// Reads the settings file again, so that the next use of <see cref="Instance"/> sees its current content.
-    /// </summary>
-    public static void Reload()
-    {
-        lock (InstanceLock)
-        {
-            _instance = Load(GetSettingsFilePath());
-        }
     }
 }
