@@ -1,14 +1,13 @@
-using System.ComponentModel;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Runtime.CompilerServices;
+using GALMEZA.MVVM;
 
 namespace GALMEZA.TestExecutive.DB;
 
 /// <summary>
 /// A step of a script: a node of the script's tree that may call a test method and may enter a state before it
-/// runs. Raises <see cref="PropertyChanged"/> for the flags the views and the engine watch.
+/// runs. Raises <see cref="BindableBase.PropertyChanged"/> for the flags the views and the engine watch.
 /// </summary>
-public class Step : INotifyPropertyChanged
+public class Step : BindableBase
 {
     /// <summary>
     /// The name of the child of a state's root step that holds the enter sequence.
@@ -24,11 +23,6 @@ public class Step : INotifyPropertyChanged
     private bool _isExpanded;
     private bool _isSelected;
     private bool? _passed;
-
-    /// <summary>
-    /// Raised when a watched flag changes.
-    /// </summary>
-    public event PropertyChangedEventHandler PropertyChanged;
 
     /// <summary>
     /// The database key.
@@ -153,7 +147,7 @@ public class Step : INotifyPropertyChanged
     public bool HasBreakpoint
     {
         get => _hasBreakpoint;
-        set => SetFlag(ref _hasBreakpoint, value);
+        set => SetProperty(ref _hasBreakpoint, value);
     }
 
     /// <summary>
@@ -163,7 +157,7 @@ public class Step : INotifyPropertyChanged
     public bool IsExpanded
     {
         get => _isExpanded;
-        set => SetFlag(ref _isExpanded, value);
+        set => SetProperty(ref _isExpanded, value);
     }
 
     /// <summary>
@@ -173,7 +167,7 @@ public class Step : INotifyPropertyChanged
     public bool IsSelected
     {
         get => _isSelected;
-        set => SetFlag(ref _isSelected, value);
+        set => SetProperty(ref _isSelected, value);
     }
 
     /// <summary>
@@ -183,7 +177,7 @@ public class Step : INotifyPropertyChanged
     public bool? Passed
     {
         get => _passed;
-        set => SetFlag(ref _passed, value);
+        set => SetProperty(ref _passed, value);
     }
 
     /// <summary>
@@ -217,13 +211,5 @@ public class Step : INotifyPropertyChanged
             path.Push(step);
         }
         return path;
-    }
-
-    private void SetFlag<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-    {
-        if (EqualityComparer<T>.Default.Equals(field, value)) return;
-
-        field = value;
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 }
