@@ -34,7 +34,6 @@ public class DataTable : IKeyData, INameData
         set
         {
             ArgumentNullException.ThrowIfNull(value);
-            foreach (var column in Columns.Where(c => c.IsKey && c != value)) column.IsKey = false;
             value.IsKey = true;
             value.DataTable = this;
             if (!Columns.Contains(value)) Columns.Add(value);
