@@ -1,3 +1,4 @@
+using GALMEZA.CommonModels;
 using GALMEZA.Settings.Manager;
 using GALMEZA.TestExecutive.DB.Interfaces;
 using Microsoft.EntityFrameworkCore;
@@ -56,7 +57,11 @@ public class TEDatabaseService : DbContext, ITEDatabaseService
         if (string.IsNullOrWhiteSpace(databaseFile)) throw new ArgumentException("Database file cannot be null or empty.", nameof(databaseFile));
 
         _databaseFile = databaseFile;
-        Database.EnsureCreated();
+        if (!Database.EnsureCreated()) return;
+
+        // A new database holds the model-parameters table, empty, so every script has a table for its model row.
+        DataTables.Add(new DataTable { Name = ModelParametersTableName, KeyColumn = new Column { Name = "Key", DataType = DataType.String } });
+        SaveChanges();
     }
 
     /// <inheritdoc/>
