@@ -223,7 +223,7 @@ namespace GALMEZA.TestExecutive
         {
             var methodsAt = Array.IndexOf(args, MethodsOption);
             methodsPath = methodsAt >= 0 && methodsAt + 1 < args.Length ? args[methodsAt + 1] : null;
-            var operands = methodsAt >= 0 ? args[..methodsAt].Concat(args[(methodsAt + 2)..]).ToArray() : args;
+            var operands = args.Where((_, index) => methodsAt < 0 || index != methodsAt && index != methodsAt + 1).ToArray();
             scriptName = operands.FirstOrDefault();
             serials = operands.Skip(1).ToArray();
             return scriptName != null && (methodsAt < 0 || methodsPath != null);
