@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using GALMEZA.TestExecutive.Core.Models.Tests;
-using GALMEZA.TestExecutive.Interfaces.Tests;
 using GALMEZA.TestExecutive.Tests.Models;
 
 namespace GALMEZA.TestExecutive.Tests.Helpers;
@@ -17,7 +16,7 @@ public static class TestMethodContextExtensions
         ArgumentNullException.ThrowIfNull(methods);
 
         // Returns null when the status container leads to no panel.
-        return GetPanel(methods)?.CurrentGroupKey;
+        return PanelWorkerStatus.GetPanel(methods.TestStatusContainer)?.CurrentGroupKey;
     }
 
     /// <summary>
@@ -36,18 +35,7 @@ public static class TestMethodContextExtensions
         }
 
         // SingleOrDefault throws if two nests share the index and yields null when none matches.
-        return GetPanel(methods)?.VirtualNests
+        return PanelWorkerStatus.GetPanel(methods.TestStatusContainer)?.VirtualNests
             .SingleOrDefault(unit => unit.VirtualNestIndex == virtualNestIndex);
     }
-
-    /// <summary>
-    /// A panel runner's methods hold the runner's own status container, which leads to the panel; others
-    /// hold the panel manager itself.
-    /// </summary>
-    private static PanelContext? GetPanel(TestMethodResourceContainer methods) => methods.TestStatusContainer switch
-    {
-        PanelWorkerStatus worker => worker.Panel,
-        IPanelTestManager manager => manager.Panel,
-        _ => null
-    };
 }

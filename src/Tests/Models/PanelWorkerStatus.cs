@@ -18,11 +18,14 @@ public sealed class PanelWorkerStatus : ITestStatusContainer
     }
 
     /// <summary>
-    /// Gets the panel the runner belongs to, or null outside a panel.
+    /// Gets the panel a status container leads to: a panel runner's through its owner, a panel manager's
+    /// own.
     /// </summary>
-    public PanelContext? Panel => _owner switch
+    /// <param name="container">The status container of a method package's resources.</param>
+    /// <returns>The panel, or null outside a panel.</returns>
+    public static PanelContext? GetPanel(ITestStatusContainer container) => container switch
     {
-        PanelWorkerStatus worker => worker.Panel,
+        PanelWorkerStatus worker => GetPanel(worker._owner),
         IPanelTestManager manager => manager.Panel,
         _ => null
     };
