@@ -89,7 +89,7 @@ namespace GALMEZA.TestExecutive.Tests
 
         private void InspectionUnitChanged(object sender, PropertyChangedEventArgs args)
         {
-            // Progress while a unit is unassigned or still running is ignored; only other state
+            // Progress while a unit is pending or still running is ignored; only other state
             // changes publish its results.
             if (args.PropertyName != nameof(VirtualNestContext.State) ||
                 sender is not VirtualNestContext unit ||
