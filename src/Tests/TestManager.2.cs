@@ -147,6 +147,9 @@ namespace GALMEZA.TestExecutive.Tests
             // the previous panel in place.
             CleanRunData();
             Panel = panel;
+            // The plan and coordinator of an earlier scan do not belong to a manual panel.
+            _panelPlan = null;
+            _panelCoordinator = null;
             InitializeInspection();
             TestMethodCatalog.LoadProperties(panel.Resources);
             return panel;

@@ -80,6 +80,9 @@ public class PanelExecutionTests
         Assert.Equal((false, "Panel execution was cancelled."), (result.CompletedNormally, result.ErrorDetails));
         Assert.Equal(VirtualNestExecutionState.Aborted, result.VirtualNests[1].State);
         Assert.Single(finished);
+        // A manual panel does not run with the plan of the scan before it.
+        manager.BeginPanel(["M1"]);
+        Assert.Contains("frozen scan", (await Assert.ThrowsAsync<InvalidOperationException>(() => manager.RunPanelAsync())).Message);
     }
 
     [Fact]
