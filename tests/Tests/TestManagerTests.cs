@@ -79,7 +79,7 @@ public class TestManagerTests : ImportTestFiles
     private static string[] Calls() => UnitMethods.Calls.Select(call => call.Split(':')[1]).ToArray();
 
     [Fact]
-    public void AnImportedScriptRunsOnOneNestThroughItsStateAndRetries()
+    public async Task AnImportedScriptRunsOnOneNestThroughItsStateAndRetries()
     {
         using var db = OpenDb();
         ImportUtilities.ImportIniOrJson(Write("m.ini", "[Method]\nName=Measure\n[Channel]\nDataType=Int\n"), db);
@@ -99,7 +99,7 @@ public class TestManagerTests : ImportTestFiles
 
         // Preparing checks that every step's method is registered.
         Assert.Contains("<Measure> of step 'Low'", Assert.Throws<InvalidOperationException>(() => bare.PrepareOrdinaryRun()).Message);
-        manager.PrepareOrdinaryRunAsync().GetAwaiter().GetResult();
+        await manager.PrepareOrdinaryRunAsync();
         Assert.True(manager.StartOrContinueRun());
 
         Assert.False(manager.LastRun.Passed);
