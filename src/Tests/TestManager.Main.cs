@@ -1032,16 +1032,8 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
     /// <summary>
     /// The selected worker runs its own copy of the script; its breakpoints follow the ones set while paused.
     /// </summary>
-    private void SynchronizeSelectedBreakpoints(TestScriptRunner runner, VirtualNestContext context)
-    {
-        lock (_inspectionLock)
-        {
-            foreach (var step in runner.ScriptToRun.Steps)
-            {
-                step.HasBreakpoint = _selectedBreakpoints.TryGetValue(step.Id, out var hasBreakpoint) && hasBreakpoint;
-            }
-        }
-    }
+    private void SynchronizeSelectedBreakpoints(TestScriptRunner runner, VirtualNestContext context) =>
+        RestoreSelectedInspectionBreakpoints(runner.ScriptToRun);
 
     private void PublishSelectedDebugPosition(TestScriptRunner runner, VirtualNestContext context)
     {
