@@ -21,11 +21,6 @@ public class TEModelDataProvider : ITEModelDataProvider
     }
 
     /// <summary>
-    /// Gets the script whose model is current, or null.
-    /// </summary>
-    public Script CurrentModel { get; private set; }
-
-    /// <summary>
     /// Gets the current model's parameters by column name; empty when the table has no row for it.
     /// </summary>
     public IReadOnlyDictionary<string, DataTableRowValue> Parameters { get; private set; } =
@@ -38,7 +33,6 @@ public class TEModelDataProvider : ITEModelDataProvider
     public void SetCurrentModel(Script script)
     {
         ArgumentNullException.ThrowIfNull(script);
-        CurrentModel = script;
         Parameters = new Dictionary<string, DataTableRowValue>();
         var context = _contextManager.Context;
         var table = context.GetModelParameterTable();
