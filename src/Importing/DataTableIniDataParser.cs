@@ -92,7 +92,7 @@ namespace GALMEZA.TestExecutive.Importing
 
             if (_requestedKeys != null && _createMissingRequestedKeys)
             {
-                foreach (var missingKey in _requestedKeys.Where(k => table.KeyDataList.All(r => r.Value != k)).ToList())
+                foreach (var missingKey in _requestedKeys.Except(rowSections.Select(s => s.SectionName)).ToList())
                 {
                     table.KeyDataList.Add(CreateRow(table, missingKey, c => c.DataType.GetImportingDefaultValue()));
                 }

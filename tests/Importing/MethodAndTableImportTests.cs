@@ -45,11 +45,11 @@ public class MethodAndTableImportTests : ImportTestFiles
     }
 
     [Fact]
-    public void DataTablesAreImportedFromIniAndJsonOfBothVersionsWithOnlyTheRequestedKeys()
+    public void DataTablesAreImportedFromIniAndJsonOfBothVersionsWithOnlyTheRequestedKeysRenamed()
     {
         using var db = OpenDb();
         var ini = Write("t.ini", "[DataTable]\nName=Limits\n[Columns]\nMin=Double\nMax=Double\n[K1]\nMin=1\nMax=2\n[K2]\nMax=4\nMin=3\n");
-        ImportUtilities.ImportDataTable(new DtImportParams(ini) { RequestedKeys = ["K2", "K3"], CreateMissingRequestedKeys = true }, db);
+        ImportUtilities.ImportDataTable(new DtImportParams(ini) { RequestedKeys = ["K2", "K3"], CreateMissingRequestedKeys = true, DesiredKeyNameDic = new() { ["K2"] = "K9" } }, db);
         ImportUtilities.ImportDataTable(Write("t0.json", "{\n\"data_table\": {\"id\": 1, \"name\": \"Gains\", \"columns\": [{\"id\": 10, \"name\": \"Key\"}, {\"id\": 11, \"name\": \"G\", \"data_type\": \"Int\"}]},\n"
             + "\"table_content\": [{\"row_content\": [{\"column_id\": 10, \"data_id\": 1, \"data_content\": {\"key\": \"Key\", \"value\": \"A\"}}, {\"column_id\": 11, \"data_id\": 2, \"data_content\": {\"key\": \"G\", \"value\": \"7\"}}]}]\n}"), db);
         var v1 = Write("t1.json", "{\n\"Table\": {\"Name\": \"Offsets\", \"Columns\": [{\"Name\": \"O\", \"DataType\": \"Double\"}],"
@@ -58,7 +58,7 @@ public class MethodAndTableImportTests : ImportTestFiles
 
         var rows = db.Data.Where(d => d.KeyId != null).Select(d => new { Table = d.DataTable.Name, Key = d.Key.Value, Column = d.Column.Name, d.Value })
             .AsEnumerable().Select(d => $"{d.Table}.{d.Key}.{d.Column}={d.Value}").OrderBy(s => s, StringComparer.Ordinal);
-        Assert.Equal(["Gains.A.G=7", "Limits.K2.Max=4", "Limits.K2.Min=3", "Limits.K3.Max=0", "Limits.K3.Min=0", "Offsets.Y.O=1"], rows);
+        Assert.Equal(["Gains.A.G=7", "Limits.K3.Max=0", "Limits.K3.Min=0", "Limits.K9.Max=4", "Limits.K9.Min=3", "Offsets.Y.O=1"], rows);
     }
 
     [Fact]
