@@ -33,6 +33,10 @@ namespace GALMEZA.TestExecutive.Exporting
             // Load All Script's Current Datas
             context.LoadAllScriptCurrentData(script);
 
+            // A state may travel without the table
+            if (table == null)
+                return;
+
             // Load Data Values for the table
             context.LoadDataValues(table);
 

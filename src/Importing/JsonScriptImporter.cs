@@ -432,7 +432,7 @@ public class JsonScriptImporter
 
         // State files have no model parameters table, so the rename and upload are done only for
         // scripts.
-        if (!AreStates)
+        if (scriptData.Scripts.Any(s => !s.IsState))
         {
             UploadModelParametersTable(scriptData, uploadedScriptsList);
         }

@@ -22,8 +22,8 @@ namespace GALMEZA.TestExecutive.Importing
 
         /// <summary>
         /// Whether a root node of this name holds states. A JSON file always holds scripts at its
-        /// root, with their states beside them; a file is imported as states only when the
-        /// importing options ask for it.
+        /// root, with their states beside them; a file is imported as states when the importing
+        /// options ask for it, or when it is a version 1 file whose script is a state.
         /// </summary>
         public static bool HasValidStateContent(string nodeName) => false;
 

@@ -116,6 +116,24 @@ public class ExportTests : ImportTestFiles
     }
 
     [Fact]
+    public void AStateOfADatabaseWithoutModelParametersExportsAndImportsBack()
+    {
+        var file = Out("init.json");
+        string init;
+        using (var source = OpenDb("source.db"))
+        {
+            ImportUtilities.ImportMethod(Write("in-m.json", MethodV1), source);
+            ImportUtilities.ImportIniOrJson(Write("s.ini", "[State]\nName=Init\n[Main]\n[Main/Enter]\nMethod=Measure\nParam.Channel=1\n"), source);
+            ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData("Init", file, isState: true), source);
+            init = Tree(source, "Init");
+        }
+
+        using var copy = OpenDb("copy.db");
+        ImportUtilities.ImportIniOrJson(file, copy);
+        Assert.Equal(init, Tree(copy, "Init"));
+    }
+
+    [Fact]
     public void AnUnknownNameIsReportedAndNothingIsWritten()
     {
         var files = new[] { Out("a.json"), Out("b.json"), Out("c.json") };
