@@ -8,7 +8,7 @@ namespace GALMEZA.TestExecutive.Importing
     }
 
     /// <summary>
-    /// A JSON file model: the version node and the item under the root node.
+    /// A JSON file model with its version node.
     /// </summary>
     public interface IJsonContainer
     {
@@ -16,11 +16,6 @@ namespace GALMEZA.TestExecutive.Importing
         /// The file version.
         /// </summary>
         int Version { get; set; }
-
-        /// <summary>
-        /// The item under the root node, without its type.
-        /// </summary>
-        IJsonContainerItem ParsedItemObj { get; }
     }
 
     /// <summary>

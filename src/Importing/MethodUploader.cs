@@ -44,7 +44,7 @@ namespace GALMEZA.TestExecutive.Importing
         /// are the same, compatible when the imported method keeps every stored parameter unchanged
         /// and adds others, incompatible otherwise.
         /// </summary>
-        public static MethodComparisonResult Compare(IEnumerable<MethodParameter> existingParameters,
+        private static MethodComparisonResult Compare(IEnumerable<MethodParameter> existingParameters,
             IEnumerable<IImportableMethodParameter> importedParameters)
         {
             var importedDic = importedParameters.ToDictionary(p => p.Name);

@@ -1,5 +1,3 @@
-using System.Threading;
-
 namespace GALMEZA.TestExecutive.Exporting.Interfaces
 {
     /// <summary>
@@ -7,8 +5,6 @@ namespace GALMEZA.TestExecutive.Exporting.Interfaces
     /// </summary>
     public interface IExportingStateMgr
     {
-        CancellationToken Token { get; }
-
         /// <summary>
         /// True when no further item may be exported.
         /// </summary>
