@@ -7,12 +7,10 @@ namespace GALMEZA.TestExecutive.Exporting
     {
         #region Protected Method
         /// <summary>
-        /// The key values, the columns and the row values of each key are loaded.
+        /// The columns, the key values and the row values of each key are loaded.
         /// </summary>
         protected override void LoadSubEntities(DB.DataTable item, DB.Interfaces.ITEDatabaseService context)
         {
-            context.LoadDataValues(item);
-            context.LoadColumnData(item);
             context.LoadKeysRowValues(item);
         }
         #endregion
