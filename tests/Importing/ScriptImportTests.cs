@@ -1,9 +1,8 @@
 using GALMEZA.CommonModels.Importing;
-using GALMEZA.TestExecutive.DB;
 using GALMEZA.TestExecutive.DB.Services;
+using GALMEZA.TestExecutive.Exporting;
 using GALMEZA.TestExecutive.Importing;
 using GALMEZA.TestExecutive.Importing.Models;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace GALMEZA.TestExecutive.UnitTests.Importing;
@@ -67,16 +66,11 @@ public class ScriptImportTests : ImportTestFiles
     [Fact]
     public void AScriptExportedAsV1IsImportedAsAStateOrAScript()
     {
-        string v1;
+        var v1 = Write("p1.json", "");
         using (var source = OpenDb("source.db"))
         {
             ImportUtilities.ImportScript(Write("p.json", ScriptV0("script", ScriptData("Pump", 1))), source);
-            var script = source.Scripts.Single(s => s.Name == "Pump");
-            source.LoadAllScriptCurrentData(script);
-            var modelParameters = source.GetModelParameterTable();
-            source.LoadKeysRowValues(modelParameters);
-            var container = new ScriptJsonContainerV1(new ScriptExportableDataV1(script, modelParameters));
-            v1 = Write("p1.json", JsonConvert.SerializeObject(container, Formatting.Indented));
+            ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData("Pump", v1), source);
         }
 
         using var db = OpenDb();
