@@ -5,8 +5,16 @@ namespace GALMEZA.TestExecutive.Exporting
     /// </summary>
     public class ExportableItemData<T> : IExportableItemData
     {
+        /// <summary>
+        /// The item to export.
+        /// </summary>
         public T Item { get; }
+
+        /// <summary>
+        /// The path of the file the item is written to.
+        /// </summary>
         public string Filepath { get; }
+
         object IExportableItemData.Item => Item;
 
         public ExportableItemData(T item, string filepath)

@@ -5,7 +5,14 @@ namespace GALMEZA.TestExecutive.Exporting
     /// </summary>
     public class ExportableItemNameData
     {
+        /// <summary>
+        /// The name of the item in the database.
+        /// </summary>
         public string Name { get; }
+
+        /// <summary>
+        /// The path of the file the item is written to.
+        /// </summary>
         public string Filepath { get; }
 
         public ExportableItemNameData(string name, string filepath)

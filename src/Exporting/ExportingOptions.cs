@@ -9,8 +9,19 @@ namespace GALMEZA.TestExecutive.Exporting
     /// </summary>
     public class ExportingOptions
     {
+        /// <summary>
+        /// Whether several items may be written at once.
+        /// </summary>
         public bool CanExportAsParallel { get; }
+
+        /// <summary>
+        /// The progress reporter handed to the exporter, or null.
+        /// </summary>
         public IProgressReporter? ProgressReporter { get; }
+
+        /// <summary>
+        /// Stops the export before the next item when cancelled.
+        /// </summary>
         public CancellationToken CancellationToken { get; }
 
         /// <summary>

@@ -6,6 +6,9 @@ namespace GALMEZA.TestExecutive.Exporting
     /// </summary>
     public class ScriptExportableItemNameData : ExportableItemNameData
     {
+        /// <summary>
+        /// Whether the name is looked up among the states.
+        /// </summary>
         public bool IsState { get; }
 
         public ScriptExportableItemNameData(string name, string filepath, bool isState = false) : base(name, filepath)
