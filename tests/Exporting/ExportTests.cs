@@ -116,7 +116,7 @@ public class ExportTests : ImportTestFiles
     }
 
     [Fact]
-    public void AStateOfADatabaseWithoutModelParametersExportsAndImportsBack()
+    public void AScriptAndAStateImportedFromIniExportAndImportBack()
     {
         var file = Out("init.json");
         string init;
@@ -124,13 +124,14 @@ public class ExportTests : ImportTestFiles
         {
             ImportUtilities.ImportMethod(Write("in-m.json", MethodV1), source);
             ImportUtilities.ImportIniOrJson(Write("s.ini", "[State]\nName=Init\n[Main]\n[Main/Enter]\nMethod=Measure\nParam.Channel=1\n"), source);
-            ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData("Init", file, isState: true), source);
-            init = Tree(source, "Init");
+            ImportUtilities.ImportIniOrJson(Write("t.ini", "[Script]\nName=Run\n[Main]\n[Main/Go]\nMethod=Measure\nState=Init\n"), source);
+            ExportUtilitesV1.ExportScript(new ScriptExportableItemNameData("Run", file), source);
+            init = Tree(source, "Init") + Tree(source, "Run");
         }
 
         using var copy = OpenDb("copy.db");
         ImportUtilities.ImportIniOrJson(file, copy);
-        Assert.Equal(init, Tree(copy, "Init"));
+        Assert.Equal(init, Tree(copy, "Init") + Tree(copy, "Run"));
     }
 
     [Fact]
