@@ -815,6 +815,11 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
                 runner.RunScript();
             }
         }
+        catch (Exception ex) when (runner.Finished)
+        {
+            // The runner ended the run failed with the error, so the nest's report carries it.
+            Serilog.Log.Error(ex, "Run failed nest {Nest}", Nest);
+        }
         finally
         {
             EndRunStep(runner);
@@ -840,6 +845,10 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
         try
         {
             runner.Resume(operation);
+        }
+        catch (Exception ex) when (runner.Finished)
+        {
+            Serilog.Log.Error(ex, "Run failed nest {Nest}", Nest);
         }
         finally
         {

@@ -109,6 +109,13 @@ public class TestManagerTests : ImportTestFiles
         Assert.Same(manager.FirstFailedStep, manager.LastFailedStep);
         Assert.Equal((ScriptRunnerStatus.Failed, 100d, false), (manager.Status, manager.Progress, manager.IsBusy));
         Assert.Equal(["start", "end False"], events);
+
+        // A runner that throws ends the run failed with the error in its report.
+        ImportUtilities.ImportIniOrJson(Write("b.ini", "[State]\nName=Bare\n[Main]\n[Main/On]\nMethod=Measure\n"), db);
+        ImportUtilities.ImportIniOrJson(Write("u.ini", "[Script]\nName=Broken\n[Main]\n[Main/Power]\nState=Bare\n"), db);
+        manager.LoadScript(db.Scripts.Single(s => s.Name == "Broken").Id);
+        Assert.True(manager.StartOrContinueRun());
+        Assert.Contains("'Enter State'", manager.LastRun.ErrorDetails);
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class TEModelDataProvider : ITEModelDataProvider
         }
         catch (InvalidOperationException ex)
         {
-            Log.Warning(ex, "Model '{ModelName}' has no row in the model parameters table.", script.Name);
+            Log.Warning("Model '{ModelName}' has no row in the model parameters table: {Error}", script.Name, ex.Message);
         }
     }
 }
