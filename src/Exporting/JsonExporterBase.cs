@@ -62,7 +62,9 @@ namespace GALMEZA.TestExecutive.Exporting
 			_globalSerializer = new JsonSerializer()
 			{
 				NullValueHandling = NullValueHandling.Ignore,
-				ContractResolver = new CamelCasePropertyNamesContractResolver()
+				// Names that the containers fix with JsonProperty, and dictionary keys such as column
+				// names, stay as they are, so the file reads back; only other names are camel-cased.
+				ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }
 			};
 			foreach (JsonConverter converter in _converters)
 			{
@@ -137,7 +139,7 @@ namespace GALMEZA.TestExecutive.Exporting
 				Indentation = _styleIndentationLevel
 			})
 			{
-				JObject jData = JObject.FromObject(exportableEntity);
+				JObject jData = JObject.FromObject(exportableEntity, _globalSerializer);
 				_globalSerializer.Serialize(jsonWriter, jData);
 			}
 		}

@@ -60,7 +60,7 @@ namespace GALMEZA.TestExecutive.Helpers
         }
 
         /// <summary>Method that increments the StateIndex to the next set if there is one.
-        /// If not then StateIndex is set to the StateCount value which should exist outside of a range check</summary>
+        /// If not then StateIndex is set to the list size, which lies outside the range of step indexes</summary>
         public void SetNextStateIndex()
         {
             //	Do they have another value to jump to if so do it.
@@ -72,7 +72,7 @@ namespace GALMEZA.TestExecutive.Helpers
             else
             {
                 //	Jump outside the range so the caller knows to stop
-                StepIndex = StatesCount;
+                StepIndex = ListSize;
             }
 
 

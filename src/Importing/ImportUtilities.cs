@@ -270,9 +270,8 @@ namespace GALMEZA.TestExecutive.Importing
                     string line;
                     do
                     {
-                        // Throws if no bracketed header exists before end of file, because
-                        // ReadLine then returns null.
-                        line = sr.ReadLine().Trim();
+                        // A file that ends before any bracketed header has no importable kind.
+                        line = (sr.ReadLine() ?? throw new InvalidOperationException($"Could not get importable file type.")).Trim();
                     } while (string.IsNullOrEmpty(line) || (!line.StartsWith('[') || !line.EndsWith(']')));
                     // For "[Name]" this yields "Name"; only the first section header decides the
                     // kind.
@@ -305,20 +304,19 @@ namespace GALMEZA.TestExecutive.Importing
                     do
                     {
                         nodeName = null;
-                        // Throws at end of file if no usable node name was found, because ReadLine
-                        // returns null.
-                        line = sr.ReadLine().Trim();
+                        // A file that ends before a node other than the version node has no
+                        // importable kind.
+                        line = (sr.ReadLine() ?? throw new InvalidOperationException($"Could not get importable file type.")).Trim();
                         if (string.IsNullOrEmpty(line)) continue;
                         firstQuotedFieldIdx = line.IndexOf('\"');
-                        lastQuotedFieldIdx = line.LastIndexOf('\"');
+                        lastQuotedFieldIdx = line.IndexOf('\"', firstQuotedFieldIdx + 1);
                         // Lines with fewer than two quotes, such as braces, are skipped.
                         if (firstQuotedFieldIdx < 0 || lastQuotedFieldIdx < 0 || lastQuotedFieldIdx <= firstQuotedFieldIdx)
                         {
                             continue;
                         }
-                        // Takes the text between the first and last quote on the line, so for
-                        // "Methods": [ it yields Methods; a line holding a quoted value too would
-                        // yield more than the key.
+                        // Takes the text between the first quote on the line and the next one, so
+                        // for "Methods": [ it yields Methods, and for "Version": "1", Version.
                         nodeName = line.Substring(firstQuotedFieldIdx + 1, lastQuotedFieldIdx - (firstQuotedFieldIdx + 1));
                     } while (nodeName == null || string.Equals(nodeName,
                         JsonDataTEParser<IImportableMethod, IJsonContainer>.VersionNodeName,

@@ -68,11 +68,11 @@ namespace GALMEZA.TestExecutive.Models
 
         public bool IsValidStop()
         {
-            // Into stops at the first node reached. Over stops once back at the start depth on a
-            // different node, or above it. Out stops only above the start depth.
+            // Into stops at the first node reached other than the start. Over stops once back at the
+            // start depth on a different node, or above it. Out stops only above the start depth.
             return TargetJumpType switch
             {
-                TreeNodeJumpType.Into => true,
+                TreeNodeJumpType.Into => !StartingNodePoint.Equals(CurrentNodeStop),
                 TreeNodeJumpType.Over => (CurrentLevel.AtTheSameLevel && !StartingNodePoint.Equals(CurrentNodeStop)) || CurrentLevel.IsOutside,
                 TreeNodeJumpType.Out => CurrentLevel.IsOutside,
                 _ => throw new NotImplementedException($"Unknown step move type '{TargetJumpType}'."),

@@ -116,6 +116,7 @@ namespace GALMEZA.TestExecutive.ScriptChanger
                 // with Duplicate, and any pending model change is skipped.
                 if (previousReads.Any(x => x.Equals(result.RawBarcode)))
                 {
+                    testManagerService.SetAllNestStatus(oldStatus);
                     stateMachine.BarcodeNack();
                     Log.Error("Duplicated barcode detected.");
                     scans.Result = BarcodeResult.Duplicate;
@@ -155,7 +156,10 @@ namespace GALMEZA.TestExecutive.ScriptChanger
         private async Task CheckForChangeModel(IStateMachine stateMachine, ITestManagerService testManagerService, int nest, bool changeModel, int scriptId, string oldStatus)
         {
             if (changeModel == false)
+            {
+                testManagerService.SetAllNestStatus(oldStatus);
                 return;
+            }
             // The script is loaded before the tester is configured, so the new model's provider is
             // the one passed in.
             testManagerService.SetAllNestStatus(Res.BarcodeChangingModel);

@@ -403,8 +403,10 @@ namespace GALMEZA.TestExecutive.Tests
 
         private void LinkInspectionRows(List<StepResult> rows)
         {
-            // Step ids must be unique within one row list; ToDictionary throws on a duplicate.
-            Dictionary<int, StepResult> byStepId = rows.ToDictionary(row => row.Step.Id);
+            // When two snapshots report one step id, its last row is the parent its children link
+            // to, as the step's pass mark also takes the last result.
+            Dictionary<int, StepResult> byStepId = rows.GroupBy(row => row.Step.Id)
+                .ToDictionary(group => group.Key, group => group.Last());
             foreach (StepResult row in rows)
             {
                 LinkInspectionResult(row, byStepId);

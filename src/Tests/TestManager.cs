@@ -167,7 +167,8 @@ namespace GALMEZA.TestExecutive.Tests
         static void ValidateGroupPreparation(
             ResolvedPanelScan scan,
             PanelExecutionPlan plan,
-            PanelUnitSerial[] units)
+            PanelUnitSerial[] units,
+            bool requirePartition = true)
         {
             if (plan.Groups is null)
             {
@@ -204,9 +205,9 @@ namespace GALMEZA.TestExecutive.Tests
             // example, groups {1,2},{2} against units 1,2,3 fails.
             var groupedUnits = plan.Groups
                 .SelectMany(group => group.UnitIndices).ToArray();
-            if (groupedUnits.Length != units.Length
+            if (requirePartition && (groupedUnits.Length != units.Length
                 || !groupedUnits.Order().SequenceEqual(
-                    units.Select(unit => unit.UnitIndex).Order()))
+                    units.Select(unit => unit.UnitIndex).Order())))
             {
                 throw new ArgumentException(
                     "Groups must partition this plan's assigned logical unit indices exactly once.",
@@ -221,12 +222,7 @@ namespace GALMEZA.TestExecutive.Tests
         {
             // Selected-debug scans may cover only some units, so they skip the partition check
             // that a full scan must pass.
-            if (scan.IsSelectedDebug)
-            {
-                return;
-            }
-
-            ValidateGroupPreparation(scan, plan, units);
+            ValidateGroupPreparation(scan, plan, units, !scan.IsSelectedDebug);
         }
 
         static void ValidateWorkerGroupControl(

@@ -56,38 +56,44 @@ namespace GALMEZA.TestExecutive.Tests
 
             yield return iterative;
 
-            // Goes down through first enabled children, then across siblings, until a step has
-            // neither.
+            // Each round goes down from the step reached, then back up to the next ancestor
+            // sibling, whose subtree the next round walks.
             while (true)
             {
-                if (_treeConnHelper.TryGetFirstEnabledChild(iterative, out DB.Step nextStepToGo))
+                // Goes down through first enabled children, then across siblings, until a step has
+                // neither.
+                while (true)
                 {
-                    iterative = nextStepToGo;
-                    yield return iterative;
+                    if (_treeConnHelper.TryGetFirstEnabledChild(iterative, out DB.Step nextStepToGo))
+                    {
+                        iterative = nextStepToGo;
+                        yield return iterative;
+                    }
+                    else if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out DB.Step nextSiblingStep))
+                    {
+                        iterative = nextSiblingStep;
+                        yield return iterative;
+                    }
+                    else
+                    {
+                        break;
+                    }
                 }
-                else if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out DB.Step nextSiblingStep))
+
+                // Tree has be leaf-traversed at this point, going back up 
+
+                while (true)
                 {
-                    iterative = nextSiblingStep;
-                    yield return iterative;
-                }
-                else
-                {
-                    break;
-                }
-            }
+                    iterative = iterative.Parent;
 
-            // Tree has be leaf-traversed at this point, going back up 
+                    if (iterative == null) yield break; // Tree entirely traversed
 
-            while (true)
-            {
-                iterative = iterative.Parent;
-
-                if (iterative == null) yield break; // Tree entirely traversed
-
-                if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out var nextAntecessorSibling))
-                {
-                    iterative = nextAntecessorSibling;
-                    yield return iterative;
+                    if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out var nextAntecessorSibling))
+                    {
+                        iterative = nextAntecessorSibling;
+                        yield return iterative;
+                        break;
+                    }
                 }
             }
         }

@@ -292,7 +292,7 @@ namespace GALMEZA.TestExecutive.Tests
                 if (paramType == DataType.DataTable)
                 {
                     if (!paramValue.DataId.HasValue)
-                        Log.Debug("Parameter value '{StepParameterName}' for step '{StepName}', Id: {StepId} has data type {ParamValueType} but no data is provided.", paramName, runnableStep.Name, paramValueStr, paramType);
+                        Log.Debug("Parameter value '{StepParameterName}' for step '{StepName}', Id: {StepId} has data type {ParamValueType} but no data is provided.", paramName, runnableStep.Name, runnableStep.Id, paramType);
                 }
 
                 // Any parameter that references data gets a container, not only DataTable-typed
@@ -353,7 +353,7 @@ namespace GALMEZA.TestExecutive.Tests
             // A type mismatch only logs a warning. The cell's raw string is still used, and the
             // test method must cope with it.
             if (paramType != dataCellType)
-                Log.Warning("Parameter value '{StepParameterName}' for step '{StepName}' has different data type than the table-stored value in column '{ColumnName}', row '{RowName}', DT '{DataTableName}' (Column type: {ColumnType}, Parameter Type: {ParamValueType}). Value '{ValueToAssign}' will be assigned.", parameterValue.Step.Name, stepToRunName, dataColumn, dataRow, dataTable, dataCellType, paramType, value);
+                Log.Warning("Parameter value '{StepParameterName}' for step '{StepName}' has different data type than the table-stored value in column '{ColumnName}', row '{RowName}', DT '{DataTableName}' (Column type: {ColumnType}, Parameter Type: {ParamValueType}). Value '{ValueToAssign}' will be assigned.", parameterValue.MethodParameter.Name, stepToRunName, dataColumn, dataRow, dataTable, dataCellType, paramType, value);
 
             return value;
         }

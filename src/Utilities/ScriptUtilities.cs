@@ -63,14 +63,15 @@ public static class ScriptUtilities
     {
         if (stepOne.Children.Count != stepTwo.Children.Count) return false;
 
-        // Children are keyed by exact name, so two sibling steps with the same name make
-        // ToDictionary throw. Order does not matter, but the parent name check is case-insensitive
-        // while this lookup is case-sensitive.
-        var stepTwoChildrenDict = stepOne.Children.ToDictionary(k => k.Name);
+        // Each child is matched by exact name with a consistent child of the other step that is not
+        // matched yet, so siblings may share a name. Order does not matter, but the parent name
+        // check is case-insensitive while this lookup is case-sensitive.
+        var stepOneChildren = stepOne.Children.ToList();
         foreach (var childStep in stepTwo.Children)
         {
-            if (!stepTwoChildrenDict.TryGetValue(childStep.Name, out var stepOneChild)) return false;
-            if (!AreConsistentSteps(stepOneChild, childStep)) return false;
+            var stepOneChild = stepOneChildren.FirstOrDefault(k => k.Name == childStep.Name && AreConsistentSteps(k, childStep));
+            if (stepOneChild == null) return false;
+            stepOneChildren.Remove(stepOneChild);
         }
 
         return true;

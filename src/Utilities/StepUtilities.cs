@@ -55,10 +55,10 @@ public static class StepUtilities
 
                 var index = str.LastIndexOf(match);
                 // For "Measure 12", the last letter comes before "12", so the name is "Measure"
-                // and the index is 12. For "V12a", the letter comes after the digits, so the
-                // result is ("V12a", -1).
+                // and the index is 12; for "Wait (3)", the opening parenthesis is cut too. For
+                // "V12a", the letter comes after the digits, so the result is ("V12a", -1).
                 if (str.LastIndexOf(letters) <= index)
-                    str = str.Substring(0, index);
+                    str = str.Substring(0, index).TrimEnd().TrimEnd('(');
                 else
                     return new Tuple<string, int>(str.Trim(), -1);
             }

@@ -84,6 +84,9 @@ public class ExportTests : ImportTestFiles
             ExportUtilitesV1.ExportMethod(new ExportableItemNameData("Measure", method), source);
             ExportUtilitesV1.ExportDataTables([new("Limits", table)], source, new ExportingOptions(false));
         }
+        // Enums are written by name and null members are left out, as the exporter's serializer says.
+        Assert.Contains("\"DataType\": \"Double\"", File.ReadAllText(method));
+        Assert.DoesNotContain("null", File.ReadAllText(method));
 
         using var copy = OpenDb("copy.db");
         ImportUtilities.ImportMethod(method, copy);

@@ -61,6 +61,12 @@ public class ScriptImportTests : ImportTestFiles
         Assert.Equal(2, batch.MethodResultsDic.Single().Value.Count);
         Assert.Equal("Fan: Main[1]Ready Measure[2]Measure Channel=3 Limit=Limits/K1", Describe(db, "Fan"));
         Assert.Equal(["Fan", "Pump", "Pump_2"], ModelKeys(db));
+
+        // A file holding a table twice is refused, also when the table is stored under another name.
+        using var other = OpenDb("other.db");
+        ImportUtilities.ImportDataTable(Write("l.ini", "[DataTable]\nName=Limits\n[Columns]\nV=Int\n[K1]\nV=1\n"), other);
+        var twice = ScriptV0("script", ScriptData("Pump", 1)).Replace("\"data_tables\": [", "\"data_tables\": [" + TableV0("Limits", 300, "K9") + ", ");
+        Assert.Contains("More than one table", Assert.Throws<InvalidOperationException>(() => ImportUtilities.ImportScript(Write("t.json", twice), other)).Message);
     }
 
     [Fact]

@@ -19,6 +19,15 @@ namespace GALMEZA.TestExecutive.UnitTests.Models
         }
 
         [Fact]
+        public void StepIntoStopsOnTheFirstNodeReachedAfterTheStart()
+        {
+            var searcher = new TreeNodeNavigationLevelSearcher<string>("a", TreeNodeJumpType.Into);
+            Assert.False(searcher.IsValidStop());
+            searcher.UpdateCurrentStop("child", new TreeNodeSeparationLevel(1));
+            Assert.Equal(("child", true), (searcher.CurrentNodeStop, searcher.IsValidStop()));
+        }
+
+        [Fact]
         public void StepOutStopsOnlyAboveTheStartDepth()
         {
             var searcher = new TreeNodeNavigationLevelSearcher<string>("a", TreeNodeJumpType.Out);

@@ -187,8 +187,9 @@ public static class TEParseUtilities
         object? returnedValue;
         var hasParsed = value.TryParse(type, out var parsedReturnedValue);
         returnedValue = hasParsed ? parsedReturnedValue! : ReturnDefaultValue(defaultValue, type, isRequired);
-        // An optional value with a null default ends up as an empty string, not null.
-        returnedValue ??= string.Empty;
+        // An optional value of a DataType with a null default ends up as an empty string; the
+        // generic overload keeps null, which an empty string could not be cast to.
+        if (definedDataType is not null) returnedValue ??= string.Empty;
 
         return returnedValue;
     }

@@ -177,11 +177,7 @@ public static class PanelUploadFactory
       ScriptName = byNest[panel.Nest].ScriptName,
       Tester = byNest[panel.Nest].Tester,
       State = PanelUploadState.Finished,
-      Passed = panel.ErrorDetails is null &&
-               panel.StepResults.All(step=> step.Passed) &&
-               panel.StateResults.All( state=>
-                  state.Passed &&
-                  state.ErrorDetails is null),
+      Passed = panel.Passed,
       StartTime = panel.StartTime,
       EndTime = panel.EndTime,
       DurationInSeconds = (panel.EndTime - panel.StartTime).TotalSeconds,

@@ -29,6 +29,7 @@ namespace GALMEZA.TestExecutive.Tests.Models
 
             this.CurrentNodeStop = StartingNodePoint = source;
             JumpTypeTarget = nodeJumpType;
+            CurrentLevel = new TreeNodeLevelChange();
         }
         public void UpdateCurrentStop(TreeStepNodeMove nodeChange)
         {
@@ -49,7 +50,11 @@ namespace GALMEZA.TestExecutive.Tests.Models
                 JumpTypeTarget = TreeNodeJumpType.NoSpecialBehaviour;
                 return;
             }
-            CurrentLevel.Move(nodeChange.LevelChange);
+            // The level is moved on a copy that is stored back, so the move holds whether the
+            // level is a struct or a class.
+            var level = CurrentLevel;
+            level.Move(nodeChange.LevelChange);
+            CurrentLevel = level;
             CurrentNodeStop = nodeChange.Destination;
         }
         public bool HasValidStop()
