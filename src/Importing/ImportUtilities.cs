@@ -69,8 +69,8 @@ namespace GALMEZA.TestExecutive.Importing
             IMethodImporter importer;
             // All files in one batch must share one extension; a mix of .ini and .json throws here
             // before any import starts.
-            ImportFileType ft = GetImportableFileType(importParams);
-            switch (ft)
+            ImportFileType fileType = GetImportableFileType(importParams);
+            switch (fileType)
             {
                 case ImportFileType.Ini:
                     // A fresh context manager wraps ctx for each batch; ctx may be null.
@@ -82,7 +82,7 @@ namespace GALMEZA.TestExecutive.Importing
                         conditions);
                     break;
                 default:
-                    throw new InvalidOperationException(GetInvalidFileTypeMssg(importParams));
+                    throw new InvalidOperationException(GetInvalidFileTypeMessage(importParams));
             }
 
             return importer;
@@ -127,8 +127,8 @@ namespace GALMEZA.TestExecutive.Importing
             ImportingOptions options, DbNameAddConditions conditions)
         {
             IDataTableImporter importer;
-            ImportFileType ft = GetImportableFileType(importParams);
-            switch (ft)
+            ImportFileType fileType = GetImportableFileType(importParams);
+            switch (fileType)
             {
                 case ImportFileType.Ini:
                     importer = new IniDataTableImporter(importParams, new SimpleTEContextManager(ctx), options, conditions);
@@ -138,7 +138,7 @@ namespace GALMEZA.TestExecutive.Importing
                         new SimpleTEContextManager(ctx), options, conditions);
                     break;
                 default:
-                    throw new InvalidOperationException(GetInvalidFileTypeMssg(importParams));
+                    throw new InvalidOperationException(GetInvalidFileTypeMessage(importParams));
             }
             return importer;
         }
@@ -190,8 +190,8 @@ namespace GALMEZA.TestExecutive.Importing
             ScriptImportingOptions options, DbNameAddConditions conditions)
         {
             IScriptImporter importer;
-            ImportFileType ft = GetImportableFileType(importParams);
-            switch (ft)
+            ImportFileType fileType = GetImportableFileType(importParams);
+            switch (fileType)
             {
                 case ImportFileType.Ini:
                     importer = new IniScriptImporter(importParams, ctxMgr, options, conditions);
@@ -200,7 +200,7 @@ namespace GALMEZA.TestExecutive.Importing
                     importer = new JsonScriptImporter(importParams, ctxMgr, options, conditions);
                     break;
                 default:
-                    throw new InvalidOperationException(GetInvalidFileTypeMssg(importParams));
+                    throw new InvalidOperationException(GetInvalidFileTypeMessage(importParams));
             }
             return importer;
         }
@@ -226,8 +226,8 @@ namespace GALMEZA.TestExecutive.Importing
                     // Scripts and states share one importer; the flag passed in the script options
                     // tells them apart.
                     bool isState = importType == ImportableEntityType.State;
-                    ScriptImportingOptions sO = new ScriptImportingOptions(isState, true, options);
-                    res = ImportScript(filepath, ctx, sO, conditions);
+                    ScriptImportingOptions scriptOptions = new ScriptImportingOptions(isState, true, options);
+                    res = ImportScript(filepath, ctx, scriptOptions, conditions);
                     break;
                 default:
                     // Recomputes the type, which reads the file a second time just to build the
@@ -239,9 +239,9 @@ namespace GALMEZA.TestExecutive.Importing
 
         public static ImportableEntityType GetImportType(string filepath)
         {
-            ImportFileType ft = GetImportableFileType(filepath);
+            ImportFileType fileType = GetImportableFileType(filepath);
             ImportableEntityType importType;
-            switch (ft)
+            switch (fileType)
             {
                 case ImportFileType.Ini:
                     // The entity kind is read from file content, while the format comes only from
@@ -252,7 +252,7 @@ namespace GALMEZA.TestExecutive.Importing
                     importType = GetJsonFileType(filepath);
                     break;
                 default:
-                    throw new InvalidOperationException(GetInvalidFileTypeMssg(filepath));
+                    throw new InvalidOperationException(GetInvalidFileTypeMessage(filepath));
             }
             return importType;
         }
@@ -365,13 +365,13 @@ namespace GALMEZA.TestExecutive.Importing
             return ctxMgr;
         }
 
-        private static string GetInvalidFileTypeMssg(string filepath) =>
+        private static string GetInvalidFileTypeMessage(string filepath) =>
             $"File with path '{filepath}' is invalid. Only .json or .ini file extensions are supported.";
-        private static string GetInvalidFileTypeMssg(IEnumerable<ImportParams> importParams)
+        private static string GetInvalidFileTypeMessage(IEnumerable<ImportParams> importParams)
         {
             // A single file gets a message naming its path; any other count gets a generic one.
             if (importParams.Count() != 1) return "One or more files are invalid. Only .json or .ini file extensions are supported.";
-            return GetInvalidFileTypeMssg(importParams.First().Filepath);
+            return GetInvalidFileTypeMessage(importParams.First().Filepath);
             
         }
     }
