@@ -30,11 +30,11 @@ public class IniDataTableImporter : IniImporterBase<DtImportParams, DataTableImp
 
     #region Constructors
 
-    public IniDataTableImporter(IEnumerable<DtImportParams> filepaths,
+    public IniDataTableImporter(IEnumerable<DtImportParams> importParams,
                                 SimpleTEContextManager ctxMgr               = null,
                                 ImportingOptions options                    = null,
                                 Databases.Models.DbNameAddConditions conditions = null)
-            : base(filepaths, ctxMgr ?? new SimpleTEContextManager(),
+            : base(importParams, ctxMgr ?? new SimpleTEContextManager(),
                    options, conditions) { }
 
     #endregion
@@ -81,9 +81,7 @@ public class IniDataTableImporter : IniImporterBase<DtImportParams, DataTableImp
     {
         validExplicitName = null;
 
-        var filepath = importData.Filepath;
-
-        return string.Equals(Path.GetFileNameWithoutExtension(filepath), _importableModelParametersTableName) &&
+        return string.Equals(Path.GetFileNameWithoutExtension(importData.Filepath), _importableModelParametersTableName) &&
                ((validExplicitName = _modelParametersTableName) is not null);
     }
 

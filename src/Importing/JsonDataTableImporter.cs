@@ -36,9 +36,9 @@ public class JsonDataTableImporter : JsonImporterBase<DtImportParams, DataTableI
     /// <param name="importParams">List of importing external data entities.</param>
     protected override void DoImportChunk(IEnumerable<DtImportParams> importParams)
     {
-        var datas = GetDataTableList(importParams);
+        var tableDataList = GetDataTableList(importParams);
         var chunkResults = new List<DataTableImportResult>();
-        foreach (var item in datas)
+        foreach (var item in tableDataList)
         {
             // Progress is reported before each upload, so the count shown excludes the table
             // currently being uploaded.

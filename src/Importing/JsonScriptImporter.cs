@@ -29,44 +29,44 @@ public class JsonScriptImporter
     /// <summary>
     /// Results of the resources - tables, methods, states - by the last imported script.
     /// </summary>
-    protected ScriptResourceMapper IterableScriptResourceMapper { get; set; }
+    protected ScriptResourceMapper CurrentScriptResourceMapper { get; set; }
 
     /// <summary>
     /// The method mapper.
     /// </summary>
-    protected ImportItemMapper<string, Method> MethodMapper => IterableScriptResourceMapper.MethodMapper;
+    protected ImportItemMapper<string, Method> MethodMapper => CurrentScriptResourceMapper.MethodMapper;
 
     /// <summary>
     /// The datatable mapper.
     /// </summary>
-    protected ImportItemMapper<string, DataTable> DataTableMapper => IterableScriptResourceMapper.DataTableMapper;
+    protected ImportItemMapper<string, DataTable> DataTableMapper => CurrentScriptResourceMapper.DataTableMapper;
 
     /// <summary>
     /// The data cell mapper.
     /// </summary>
     protected ImportItemMapper<(string DataTableName, string DataKey), Data> DataCellMapper
-        => IterableScriptResourceMapper.DataCellMapper;
+        => CurrentScriptResourceMapper.DataCellMapper;
 
     /// <summary>
     /// The script mapper.
     /// </summary>
-    protected ImportItemMapper<string, Script> StateMapper => IterableScriptResourceMapper.StateMapper;
+    protected ImportItemMapper<string, Script> StateMapper => CurrentScriptResourceMapper.StateMapper;
 
     /// <summary>
     /// The method mapper.
     /// </summary>
-    protected ImportResultMapper<Method> MethodResultMapper => IterableScriptResourceMapper.MethodResultMapper;
+    protected ImportResultMapper<Method> MethodResultMapper => CurrentScriptResourceMapper.MethodResultMapper;
 
     /// <summary>
     /// The datatable mapper.
     /// </summary>
     protected ImportResultMapper<DataTable> DataTableResultMapper =>
-        IterableScriptResourceMapper.DataTableResultMapper;
+        CurrentScriptResourceMapper.DataTableResultMapper;
 
     /// <summary>
     /// The script mapper.
     /// </summary>
-    protected ImportResultMapper<Script> StateResultMapper => IterableScriptResourceMapper.StateResultMapper;
+    protected ImportResultMapper<Script> StateResultMapper => CurrentScriptResourceMapper.StateResultMapper;
 
     /// <summary>
     /// The list of all imported methods.
@@ -126,7 +126,7 @@ public class JsonScriptImporter
 
         AreStates = options.AreStates;
         LoadOnlyNeededDtRows = options.LoadOnlyNeededDtRows;
-        IterableScriptResourceMapper = new ScriptResourceMapper();
+        CurrentScriptResourceMapper = new ScriptResourceMapper();
         AllScriptsResources = new ScriptResourcesManager();
     }
 
@@ -181,8 +181,8 @@ public class JsonScriptImporter
             // script's mapper results folded into the all-scripts results, and the per-script
             // mappers are then cleared, so the duplicate checks below apply within one file, not
             // across files.
-            AllScriptsResources.LeftJoin(IterableScriptResourceMapper);
-            IterableScriptResourceMapper.CleanMappers();
+            AllScriptsResources.LeftJoin(CurrentScriptResourceMapper);
+            CurrentScriptResourceMapper.CleanMappers();
         }
     }
 
@@ -370,12 +370,12 @@ public class JsonScriptImporter
         }
     }
 
-    private IImportableIndependentScript GetScriptData(ImportParams importParams)
+    private IImportableIndependentScript GetScriptData(ImportParams importParam)
     {
-        var parser = new ScriptJsonDataParser(importParams.Filepath,
+        var parser = new ScriptJsonDataParser(importParam.Filepath,
             AreStates,
             VersionTypeDic,
-            GetExplicitElementName(importParams),
+            GetExplicitElementName(importParam),
             ParserOptions);
         parser.Parse();
 
@@ -529,7 +529,7 @@ public class JsonScriptImporter
         DbNameAddConditions conditions)
     {
         var param = new UploadParams(CanMerge, conditions, ImportFileExtType);
-        var uploader = new ScriptUploader(context, scriptData, param, IterableScriptResourceMapper);
+        var uploader = new ScriptUploader(context, scriptData, param, CurrentScriptResourceMapper);
         uploader.Upload();
 
         return uploader.Result;

@@ -28,13 +28,13 @@ namespace GALMEZA.TestExecutive.Importing
         /// Add skips entries equal to ones already held, so existing instances stay; the element
         /// types' Equals and GetHashCode decide what counts as equal.
         /// </summary>
-        public void LeftJoin(ScriptResourceMapper iterable)
+        public void LeftJoin(ScriptResourceMapper mapper)
         {
-            foreach (var method in iterable.Methods)
+            foreach (var method in mapper.Methods)
                 Methods.Add(method);
-            foreach (var table in iterable.Tables)
+            foreach (var table in mapper.Tables)
                 Tables.Add(table);
-            foreach (var state in iterable.States)
+            foreach (var state in mapper.States)
                 States.Add(state);
         }
     }
