@@ -73,11 +73,11 @@ public class DTRowJsonDataContainerV1 : IReadableCellData
         var colPositionDic = nonKeyColumns.ToDictionary(k => k.Name, v => v.Position);
         // Second let's run through all values that we found in the file. In
         // any where there wasn't a defined column we should error an exit
-        foreach(var v in RowValuesDic.Keys)
+        foreach(var colName in RowValuesDic.Keys)
         {
-            if(!colPositionDic.ContainsKey(v))
+            if(!colPositionDic.ContainsKey(colName))
             {
-                throw new InvalidOperationException($"Could not find any column with name '{v}' needed for row with key '{Value}'.");
+                throw new InvalidOperationException($"Could not find any column with name '{colName}' needed for row with key '{Value}'.");
             }
         }
         RowValues = new List<DataTableNonKeyCellV1>();

@@ -78,13 +78,11 @@ namespace GALMEZA.TestExecutive.Importing
         /// </summary>
         public void LeftJoin(ImportItemMapper<TKey, TEntity> second)
         {
-            foreach (var (k, v) in second.LoadedMapper)
+            foreach (var (key, value) in second.LoadedMapper)
             {
-                var key = k;
-                var val = v;
                 if (!IsPreviouslyLoaded(key))
                 {
-                    LoadedMapper.Add(key, val);
+                    LoadedMapper.Add(key, value);
                 }
             }
         }

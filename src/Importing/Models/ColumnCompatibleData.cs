@@ -11,15 +11,15 @@ using Interfaces;
 /// </summary>
 public class ColumnCompatibleData
 {
-    public ICollection<Column> UnCommonColumns { get; init; }
+    public ICollection<Column> UncommonColumns { get; init; }
     public ICollection<CommonColumnResult> CommonColumns { get; init; }
     public ICollection<IColumnData> NewColumns { get; init; }
     public ICollection<IReadableCellData> KeyDataList { get; init; }
 
     public ColumnCompatibleData(ICollection<IColumnData> newColumns, ICollection<IReadableCellData> keyDataList,
-        ICollection<CommonColumnResult> commonColumns, ICollection<Column> unCommonColumns)
+        ICollection<CommonColumnResult> commonColumns, ICollection<Column> uncommonColumns)
     {
-        UnCommonColumns = unCommonColumns ?? [];
+        UncommonColumns = uncommonColumns ?? [];
         KeyDataList = keyDataList ?? [];
         NewColumns = newColumns ?? [];
         CommonColumns = commonColumns ?? [];

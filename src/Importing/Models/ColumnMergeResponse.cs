@@ -26,30 +26,30 @@ public class ColumnMergeResponse : ImportMergeResponse<DataTable, ColumnCompatib
         };
     }
 
-    public static ColumnMergeResponse CreateCompatibleResponse(DataTable compatibleItem, ColumnCompatibleData newParameter)
+    public static ColumnMergeResponse CreateCompatibleResponse(DataTable compatibleItem, ColumnCompatibleData compatibleData)
     {
         if (compatibleItem == null)
         {
             throw new ArgumentNullException(nameof(compatibleItem));
         }
 
-        if (newParameter == null)
+        if (compatibleData == null)
         {
-            throw new ArgumentNullException(nameof(newParameter));
+            throw new ArgumentNullException(nameof(compatibleData));
         }
         return new ColumnMergeResponse()
         {
             MergeCond = ImportMergeResult.Compatible,
             ConsistentData = compatibleItem,
-            CompatibleData = newParameter
+            CompatibleData = compatibleData
         };
     }
 
     /// <summary>
-    /// Unlike the compatible case, a null newParameter is accepted here, so CompatibleData may be
+    /// Unlike the compatible case, a null compatibleData is accepted here, so CompatibleData may be
     /// null on an equal response.
     /// </summary>
-    public static ColumnMergeResponse CreateEqualResponse(DataTable equalItem, ColumnCompatibleData newParameter)
+    public static ColumnMergeResponse CreateEqualResponse(DataTable equalItem, ColumnCompatibleData compatibleData)
     {
         if (equalItem == null)
         {
@@ -60,7 +60,7 @@ public class ColumnMergeResponse : ImportMergeResponse<DataTable, ColumnCompatib
         {
             MergeCond = ImportMergeResult.Consistent,
             ConsistentData = equalItem,
-            CompatibleData = newParameter
+            CompatibleData = compatibleData
         };
     }
 }
