@@ -223,17 +223,17 @@ namespace GALMEZA.TestExecutive.Tests
         private void StoreRunnerSteps(
             TestScriptRunner runner,
             VirtualNestContext unit,
-            IReadOnlyList<VirtualNestStepResult> steps)
+            IReadOnlyList<VirtualNestStepResult> results)
         {
             if (unit == null)
             {
                 // Results from a runner with no unit are shared and keyed by the runner, so each
                 // runner keeps its own shared snapshot.
-                _sharedInspectionSnapshots[runner] = steps;
+                _sharedInspectionSnapshots[runner] = results;
                 return;
             }
 
-            _inspectionSnapshots[unit] = steps;
+            _inspectionSnapshots[unit] = results;
         }
 
         private void RefreshInspection()

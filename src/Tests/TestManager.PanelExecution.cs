@@ -53,26 +53,24 @@ public partial class TestManager : BindableBase, ITestManager, ITestMethodsResou
             Script panelScript = PanelScriptCopy.Create(_panelScript!, rootId);
             PanelContext inspectionPanel = Panel;
             TestScriptRunner? createdRunner = null;
-            void PublishInspection(PanelContext panel, TestScriptRunner? runner, VirtualNestContext? worker = null)
-                => PublishRunnerInspection(panel, runner, worker);
             if (runGroup != null)
             {
                 // The callbacks read createdRunner through the closure. Any callback that fires
                 // before this assignment finishes publishes a null runner.
                 createdRunner = new GroupOrchestrationRunner(Nest, panelScript, container, token,
-                    () => PublishInspection(inspectionPanel, createdRunner), Panel);
-                createdRunner.InspectionEvidenceChanged = () => PublishInspection(inspectionPanel, createdRunner);
+                    () => PublishRunnerInspection(inspectionPanel, createdRunner, null), Panel);
+                createdRunner.InspectionEvidenceChanged = () => PublishRunnerInspection(inspectionPanel, createdRunner, null);
                 return createdRunner;
             }
             createdRunner = new TestScriptRunner(Nest, resources.SerialCode, panelScript, container, result =>
             {
                 // Inspection is only published when there is a result. The pause wait runs after
                 // every callback, so a paused panel stops workers between steps.
-                if (result != null) PublishInspection(inspectionPanel, createdRunner, inspectionUnit);
+                if (result != null) PublishRunnerInspection(inspectionPanel, createdRunner, inspectionUnit);
                 WaitForPanelResume(allowPause, token);
             },
             cancellationToken: token, logger: resources.TestLogger);
-            createdRunner.InspectionEvidenceChanged = () => PublishInspection(inspectionPanel, createdRunner, inspectionUnit);
+            createdRunner.InspectionEvidenceChanged = () => PublishRunnerInspection(inspectionPanel, createdRunner, inspectionUnit);
             return createdRunner;
         }
         catch (Exception ex)
