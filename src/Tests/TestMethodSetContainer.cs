@@ -30,13 +30,13 @@ public class TestMethodSetContainer
     /// </summary>
     private static IEnumerable<MethodInfo> GetMethodInfoSet(ITestMethods owner)
     {
-        foreach (var m in owner.GetType().GetMethods())
+        foreach (var method in owner.GetType().GetMethods())
         {
-            if (m.ReturnType != typeof(StepExecutionResult)) continue;
-            var parameters = m.GetParameters();
+            if (method.ReturnType != typeof(StepExecutionResult)) continue;
+            var parameters = method.GetParameters();
             if (parameters.Length == ExpectedParameterCount &&
                 parameters[0].ParameterType == typeof(StepExecutionInput))
-                yield return m;
+                yield return method;
         }
     }
 
@@ -118,13 +118,13 @@ public class TestMethodSetContainer
     {
         ArgumentNullException.ThrowIfNull(testMethods);
 
-        var testMethod = GetMethodInfoSet(testMethods).ToArray();
+        var methods = GetMethodInfoSet(testMethods).ToArray();
 
         // An owner with no matching methods throws here, so every registered owner contributes at
         // least one name.
-        AddOwner(testMethods, testMethod.Length);
+        AddOwner(testMethods, methods.Length);
 
-        foreach (MethodInfo method in testMethod)
+        foreach (MethodInfo method in methods)
         {
             AddRunnableTestMethod(method.Name, new RunnableTestMethod(method, testMethods));
         }
