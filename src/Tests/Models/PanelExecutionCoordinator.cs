@@ -155,7 +155,7 @@ public sealed class PanelExecutionCoordinator
         CancellationToken token)
     {
         // Single throws if the virtual nest index matches zero or several units.
-        var unit = Scan.Units.Single(item => item.VirtualNestIndex == virtualNestIndex).UnitIndex;
+        var unitIndex = Scan.Units.Single(item => item.VirtualNestIndex == virtualNestIndex).UnitIndex;
 
         foreach (var dependency in plan.Dependencies)
         {
@@ -165,7 +165,7 @@ public sealed class PanelExecutionCoordinator
                 dependency);
             // Dependencies are awaited in list order; the wait ends early only through the token,
             // which throws rather than returning false.
-            var result = await _portions[(unit, dependency)].Task
+            var result = await _portions[(unitIndex, dependency)].Task
                 .WaitAsync(token)
                 .ConfigureAwait(false);
             Log.Debug(
@@ -265,10 +265,10 @@ public sealed class PanelExecutionCoordinator
 
         foreach (var result in panel.VirtualNests)
         {
-            var unit = Scan.Units.Single(item => item.VirtualNestIndex == result.VirtualNestIndex).UnitIndex;
+            var unitIndex = Scan.Units.Single(item => item.VirtualNestIndex == result.VirtualNestIndex).UnitIndex;
             // TrySetResult keeps the first result for an assignment; later duplicates are ignored.
             // An index for a (unit, portion) not in the scan throws KeyNotFoundException.
-            _portions[(unit, result.Portion)].TrySetResult(result);
+            _portions[(unitIndex, result.Portion)].TrySetResult(result);
         }
 
         // Finalized once; later publishes neither rebuild the result nor log the missing list.

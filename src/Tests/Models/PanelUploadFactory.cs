@@ -112,7 +112,7 @@ public static class PanelUploadFactory
       };
     // Second scope for the same nest, with no unit index, portion or steps, and Passed always
     // true; it carries only nest, script, tester and timing.
-    PanelUploadScope portion = new()
+    PanelUploadScope physical = new()
       {
       Nest = result.Nest,
       ScriptName = result.ScriptName,
@@ -128,7 +128,7 @@ public static class PanelUploadFactory
     return new(new(result.ExecutionId,
                    [new(0, 0, result.SerialCode)],
                    [new(0, "full-script", result.Nest)],
-                   [full, portion])
+                   [full, physical])
       {
       IsOrdinaryRun = true,
       IsDebugExecution = result.IsDebugExecution
@@ -153,7 +153,7 @@ public static class PanelUploadFactory
     // Units must equal the scan's units in the same order, compared by unit index, virtual nest
     // index and serial code.
     if (scan.ExecutionId != result.ExecutionId ||
-       !result.Units.Select(u => new PanelUnitSerial(u.UnitIndex, u.VirtualNestIndex, u.SerialCode)).SequenceEqual(scan.Units))
+       !result.Units.Select(unit => new PanelUnitSerial(unit.UnitIndex, unit.VirtualNestIndex, unit.SerialCode)).SequenceEqual(scan.Units))
         throw new ArgumentException("Results do not match the frozen scan.");
     // ToDictionary throws on a duplicate nest, so each nest may have at most one metadata entry.
     var byNest = metadata.ToDictionary(item => item.Nest);
@@ -166,7 +166,7 @@ public static class PanelUploadFactory
         result.PhysicalResults.Any(panel => panel.ExecutionId != result.ExecutionId))
         throw new ArgumentException("Physical results or metadata do not match the execution assignments.");
     // Unit portion scopes come first, then one scope per physical fixture result.
-    List<PanelUploadScope> states =
+    List<PanelUploadScope> scopes =
     [
     .. result.Units.SelectMany( unit => unit.Portions.Select( portion => CopyPortion(unit,portion,byNest[portion.Nest]))),
     .. result.PhysicalResults.Select( panel => new PanelUploadScope
@@ -190,7 +190,7 @@ public static class PanelUploadFactory
     return new(new(result.ExecutionId,
                    [.. result.Units.Select(unit => new PanelUploadUnit( unit.UnitIndex,unit.VirtualNestIndex,unit.SerialCode))],
                    [.. scan.Configuration.Assignments.Select(item => new PanelAssignment(item.UnitIndex,item.Portion,item.Nest))],
-                   states)
+                   scopes)
       {
       IsDebugExecution=scan.IsDebugExecution,
       IsSelectedDebug=scan.IsSelectedDebug
