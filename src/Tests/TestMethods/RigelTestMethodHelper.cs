@@ -40,13 +40,8 @@ internal static class RigelTestMethodHelper
 
         Log.Information("saving to variable: {Var} pos: {Pos} sz: {Sz}", varSaveName, varStartIndex, varSize);
 
-        string strToSave;
-        {
-            int start = varStartIndex;
-            int end = varStartIndex + varSize;
-            // Each byte becomes two hex characters, so 4 bytes save as 8 characters.
-            strToSave = Convert.ToHexString(rx[start..end]);
-        }
+        // Each byte becomes two hex characters, so 4 bytes save as 8 characters.
+        string strToSave = Convert.ToHexString(rx[varStartIndex..(varStartIndex + varSize)]);
 
         Log.Information("value to save is: {Value}", strToSave);
         variableManager.AddVariable(varSaveName, strToSave);
