@@ -29,23 +29,23 @@ namespace GALMEZA.TestExecutive.Helpers
                 throw new InvalidOperationException("Cannot create a valid Composite state, stepList is empty");
             }
 
-            int ldInt = stepList.Count;
+            int stepCount = stepList.Count;
 
             // An odd step count cannot be split into left/right pairs, so the whole list counts as
             // a single composite state; 5 steps give 1.
-            if ((ldInt % 2) != 0)
+            if ((stepCount % 2) != 0)
             {
                 StatesCount = 1;
             }
             else
             {
                 // Each state covers two steps, so 6 steps give 3 states.
-                StatesCount = ldInt / 2;
+                StatesCount = stepCount / 2;
             }
 
             // The step count is kept so SetNextStateIndex can tell when moving two steps would run
             // past the end.
-            ListSize = ldInt;
+            ListSize = stepCount;
             StepIndex = 0;
         }
 

@@ -49,7 +49,7 @@ public static class ScriptUtilities
         // The child check is skipped only when both steps are leaves; if only one side has
         // children, the count test inside it fails.
         if (stepOne.Children.Count > 0 || stepTwo.Children.Count > 0)
-            if( !HaveConsistentChiildren(stepOne, stepTwo)) return false;
+            if( !HaveConsistentChildren(stepOne, stepTwo)) return false;
         return true;
     }
 
@@ -59,7 +59,7 @@ public static class ScriptUtilities
     /// <param name="stepOne">The first step node.</param>
     /// <param name="stepTwo">The second step node.</param>
     /// <returns>True if the childs are consistent, false otherwise.</returns>
-    private static bool HaveConsistentChiildren(Step stepOne, Step stepTwo)
+    private static bool HaveConsistentChildren(Step stepOne, Step stepTwo)
     {
         if (stepOne.Children.Count != stepTwo.Children.Count) return false;
 

@@ -68,8 +68,8 @@ public static class StepUtilities
             if (string.IsNullOrEmpty(name)) return null;
             // A digit run too large for int makes TryParse fail, and the name is returned with
             // index -1.
-            if (!string.IsNullOrEmpty(match) && int.TryParse(match, out var stepId))
-                return new Tuple<string, int>(name.Trim(), stepId);
+            if (!string.IsNullOrEmpty(match) && int.TryParse(match, out var stepIndex))
+                return new Tuple<string, int>(name.Trim(), stepIndex);
             return new Tuple<string, int>(name.Trim(), -1);
         }
         catch (Exception)
@@ -99,8 +99,8 @@ public static class StepUtilities
             foreach (var enabledChild in step.Children.Where(s => s.IsEnabled))
             {
                 yield return enabledChild;
-                foreach (var step2 in GetFlattenedEnableDescendants(enabledChild))
-                    yield return step2;
+                foreach (var descendant in GetFlattenedEnableDescendants(enabledChild))
+                    yield return descendant;
             }
         }
     }
@@ -123,8 +123,8 @@ public static class StepUtilities
             foreach (var enabledChild in step.Children.Where(s => s.IsEnabled).OrderBy(s => s.Position))
             {
                 yield return enabledChild;
-                foreach (var step2 in GetOrderedFlattenedEnableDescendants(enabledChild))
-                    yield return step2;
+                foreach (var descendant in GetOrderedFlattenedEnableDescendants(enabledChild))
+                    yield return descendant;
             }
         }
     }
