@@ -47,7 +47,7 @@ namespace GALMEZA.TestExecutive.Tests
         private void GenerateConnectionDictionaries()
         {
             //give me the enabled step children, grouped by parent, ordered by position
-            var blah = Script.Steps
+            var enabledChildGroups = Script.Steps
                 .Where(s => s.HasEnabledChildren)
                 .Select(s => s.Children
                    .Where(c => c.IsEnabled)
@@ -60,17 +60,17 @@ namespace GALMEZA.TestExecutive.Tests
             // Each group holds at least one enabled child, since parents are filtered on
             // HasEnabledChildren, so First() has an item unless that flag disagrees with
             // IsEnabled.
-            foreach(var child in blah)
+            foreach(var enabledChildren in enabledChildGroups)
             {
                 //the first one is the parent's first child
-                var first = child.First();
+                var first = enabledChildren.First();
                 var parent = first.Parent;
                 // Add throws on a duplicate key, so two groups whose first child has the same
                 // parent Id would fail construction.
                 _firstChildDic.Add(parent.Id, first);
 
                 var previousSibling = first;
-                foreach (var nextChild in child.Skip(1))
+                foreach (var nextChild in enabledChildren.Skip(1))
                 {
                     // Chains siblings in position order: children at positions 1, 3, 7 give links
                     // 1→3 and 3→7; the last enabled child gets no entry, so its lookup returns

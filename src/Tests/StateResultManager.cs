@@ -43,10 +43,10 @@ namespace GALMEZA.TestExecutive.Tests
 
             // Only enabled descendants are dropped; outcomes of disabled steps below this step
             // stay in place.
-            List<Step> disableSteps = [.. StepUtilities.GetFlattenedEnableDescendants(step)];
-            foreach (Step disableStep in disableSteps)
+            List<Step> enabledDescendants = [.. StepUtilities.GetFlattenedEnableDescendants(step)];
+            foreach (Step descendant in enabledDescendants)
             {
-                _ = _stateResultsDic.Remove(disableStep.Id);
+                _ = _stateResultsDic.Remove(descendant.Id);
             }
 
             // The step itself is removed after its descendants; removing an absent Id does
@@ -65,9 +65,9 @@ namespace GALMEZA.TestExecutive.Tests
         /// </summary>
         public IEnumerable<StateRequestResult> GetResultOrderedByDate()
         {
-            return from requestResults in _stateResultsDic.Values.SelectMany(s => s)
-                   orderby requestResults.StateRun.StartTime
-                   select requestResults;
+            return from requestResult in _stateResultsDic.Values.SelectMany(s => s)
+                   orderby requestResult.StateRun.StartTime
+                   select requestResult;
         }
     }
 }

@@ -28,14 +28,14 @@ namespace GALMEZA.TestExecutive.Tests {
             Clear();
 
             // Steps before the first one with a State map to null.
-            Script temp = null;
+            Script currentState = null;
             foreach(var step in scriptSteps) {
                 if(step.State != null) {
-                    temp = step.State;
+                    currentState = step.State;
                 }
 
                 // Add throws on a duplicate step ID, leaving the map partly filled.
-                _implicitStateDic.Add(step.Id, temp);
+                _implicitStateDic.Add(step.Id, currentState);
             }
         }
 

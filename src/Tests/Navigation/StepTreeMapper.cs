@@ -188,16 +188,16 @@ namespace GALMEZA.TestExecutive.Tests.Navigation
 
             // Sorts the two positions so argument order does not matter. With positions 5 and 2,
             // includeCorners gives items 2 to 5 (4 steps), otherwise items 3 and 4 (2 steps).
-            var skipSteps = stepOnePosition > stepTwoPosition ? stepTwoPosition : stepOnePosition; // first is the smallest
-            var totalSteps = stepOnePosition > stepTwoPosition ? stepOnePosition : stepTwoPosition; // last is the largest
+            var firstPosition = stepOnePosition > stepTwoPosition ? stepTwoPosition : stepOnePosition; // first is the smallest
+            var lastPosition = stepOnePosition > stepTwoPosition ? stepOnePosition : stepTwoPosition; // last is the largest
 
             // The result is a lazy Skip/Take over the stored list and is evaluated when
             // enumerated.
             return (includeCorners) ?
                 _allScriptOrderedEnabledSteps
-                .Skip(skipSteps).Take(totalSteps - skipSteps + 1) :
+                .Skip(firstPosition).Take(lastPosition - firstPosition + 1) :
                 _allScriptOrderedEnabledSteps
-                .Skip(skipSteps + 1).Take(totalSteps - skipSteps - 1);
+                .Skip(firstPosition + 1).Take(lastPosition - firstPosition - 1);
         }
 
         #endregion
@@ -210,7 +210,7 @@ namespace GALMEZA.TestExecutive.Tests.Navigation
 
             // The query runs during the loop below. Only parents that are themselves in the
             // enabled flat list are linked, and their children are sorted by Position there.
-            var enabledParents = allScriptEnabledSteps
+            var enabledChildGroups = allScriptEnabledSteps
                .Where(s => s.HasEnabledChildren) // Take step that has at least 1 enabled children
                .Select(s => s.Children
                    .Where(c => c.IsEnabled).OrderBy(d => d.Position)); // Enabled Steps are ordered
@@ -218,11 +218,10 @@ namespace GALMEZA.TestExecutive.Tests.Navigation
             _firstChildDic.Clear();
             _nextSiblingDic.Clear();
 
-            foreach (var firtsToLastOrderEnabledMomentSteps in enabledParents)
+            foreach (var orderedEnabledChildren in enabledChildGroups)
             {
                 // connect first tree node with its parent
-                var firstStep = firtsToLastOrderEnabledMomentSteps.First();
-                var lastStep = firtsToLastOrderEnabledMomentSteps.Last();
+                var firstStep = orderedEnabledChildren.First();
                 // The parent is taken from the first child's Parent and is assumed to be the step
                 // whose children were selected.
                 var parent = firstStep.Parent!;
@@ -236,10 +235,10 @@ namespace GALMEZA.TestExecutive.Tests.Navigation
                 // Chains each enabled child to the next, so disabled steps between them are
                 // skipped. For children at positions 0, 2 and 3, 0 links to 2 and 2 links to 3;
                 // the last has no entry.
-                foreach (var siblingEnabledMomentStep in firtsToLastOrderEnabledMomentSteps.Skip(1))
+                foreach (var nextSiblingStep in orderedEnabledChildren.Skip(1))
                 {
-                    _nextSiblingDic.Add(previousSiblingStep.Id, siblingEnabledMomentStep);
-                    previousSiblingStep = siblingEnabledMomentStep;
+                    _nextSiblingDic.Add(previousSiblingStep.Id, nextSiblingStep);
+                    previousSiblingStep = nextSiblingStep;
                 }
             }
         }
