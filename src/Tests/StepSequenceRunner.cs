@@ -29,7 +29,7 @@ namespace GALMEZA.TestExecutive.Tests
         /// </summary>
         public const string DataTableReplaceColumnName = "Value";
 
-        private readonly ITestScriptStatusReporter? _statusContainer;
+        private readonly ITestScriptStatusReporter? _statusReporter;
         private readonly StepTravelerModel _stepTraveler;
         private Action<StepTravelerModel>? _onNewStepReached;
         private StepTreeMapper _treeMapper;
@@ -125,7 +125,7 @@ namespace GALMEZA.TestExecutive.Tests
         /// <param name="script">The script to run.</param>
         /// <param name="testMethodCatalog">The catalog the steps' methods are looked up in.</param>
         /// <param name="onNewStepReached">Called each time the run reaches a step, and once when it ends.</param>
-        /// <param name="statusContainer">Receives the status and progress of the run.</param>
+        /// <param name="statusReporter">Receives the status and progress of the run.</param>
         /// <param name="cancellationToken">Cancels the run before its next step.</param>
         /// <param name="logger">The logger of the run; none logs nothing.</param>
         protected StepSequenceRunner(
@@ -134,7 +134,7 @@ namespace GALMEZA.TestExecutive.Tests
             Script script,
             TestMethodSetContainer testMethodCatalog,
             Action<StepTravelerModel>? onNewStepReached,
-            ITestScriptStatusReporter? statusContainer,
+            ITestScriptStatusReporter? statusReporter,
             CancellationToken? cancellationToken,
             ITestLogger? logger)
         {
@@ -143,7 +143,7 @@ namespace GALMEZA.TestExecutive.Tests
             Nest = nest;
             SerialCode = serialCode;
             _onNewStepReached = onNewStepReached;
-            _statusContainer = statusContainer;
+            _statusReporter = statusReporter;
             CancellationToken = cancellationToken ?? CancellationToken.None;
             TestLogger = logger ?? new TestLogger();
 
@@ -368,7 +368,7 @@ namespace GALMEZA.TestExecutive.Tests
 
             _stepToRun = CurrentDebugStep = FirstStep;
             _stepTraveler.StartTravel();
-            _statusContainer?.SetStatusAndProgress(ScriptRunnerStatus.Running, 0);
+            _statusReporter?.SetStatusAndProgress(ScriptRunnerStatus.Running, 0);
         }
 
         private void Execute()
@@ -391,7 +391,7 @@ namespace GALMEZA.TestExecutive.Tests
                     {
                         _pauseRequested = false;
                         _stepSearcher = null;
-                        _statusContainer?.SetStatus(ScriptRunnerStatus.Paused);
+                        _statusReporter?.SetStatus(ScriptRunnerStatus.Paused);
                         return;
                     }
 
@@ -424,7 +424,7 @@ namespace GALMEZA.TestExecutive.Tests
 
         private RetryableStepResult RunAttempt(Step step)
         {
-            _statusContainer?.SetStatusAndProgress(ScriptRunnerStatus.Running, GetProgress(step));
+            _statusReporter?.SetStatusAndProgress(ScriptRunnerStatus.Running, GetProgress(step));
 
             var startTime = DateTime.Now;
             ExecutionResults.StartAttempt(step);
@@ -513,7 +513,7 @@ namespace GALMEZA.TestExecutive.Tests
             Finished = true;
             ExecutionResults.StopTimers();
             _stepTraveler.FinishTravel();
-            _statusContainer?.SetStatusAndProgress(passed ? ScriptRunnerStatus.Passed : ScriptRunnerStatus.Failed, 100);
+            _statusReporter?.SetStatusAndProgress(passed ? ScriptRunnerStatus.Passed : ScriptRunnerStatus.Failed, 100);
             InspectionBoundaryReached?.Invoke();
         }
 

@@ -29,10 +29,10 @@ namespace GALMEZA.TestExecutive.Tests
             string barcode,
             Script scriptToRun,
             TestMethodSetContainer testMethodCatalog,
-            ITestScriptStatusReporter? statusContainer = null,
+            ITestScriptStatusReporter? statusReporter = null,
             CancellationToken? cancellationToken = default,
             ITestLogger? logger = null) :
-            base(nest, barcode, scriptToRun, testMethodCatalog, statusContainer, cancellationToken, logger)
+            base(nest, barcode, scriptToRun, testMethodCatalog, statusReporter, cancellationToken, logger)
         {
         }
     }

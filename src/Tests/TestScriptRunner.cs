@@ -71,7 +71,7 @@ namespace GALMEZA.TestExecutive.Tests
         /// <param name="testMethodCatalog">The shared test method catalog for this run instance.</param>
         /// <param name="onNewStepReached">Acción ejecutada por la UI cuando avanza o retrocede un step.</param>
         /// <param name="onNewStateReached">Acción ejecutada cuando se entra o sale de un estado distinto en la UI.</param>
-        /// <param name="statusContainer">Interface de status para reportar el resultado de las ejecuciones a la UI.</param>
+        /// <param name="statusReporter">Interface de status para reportar el resultado de las ejecuciones a la UI.</param>
         /// <exception cref="InvalidOperationException">Si el script es marcado como estado.</exception>
         public TestScriptRunner(
             int nest,
@@ -80,10 +80,10 @@ namespace GALMEZA.TestExecutive.Tests
             TestMethodSetContainer testMethodCatalog,
             Action<StepTravelerModel>? onNewStepReached = null,
             Action<StateTravelerModel>? onNewStateReached = null,
-            ITestScriptStatusReporter? statusContainer = default,
+            ITestScriptStatusReporter? statusReporter = default,
             CancellationToken? cancellationToken = default,
             ITestLogger? logger = null)
-            : base(nest, serialCode, scriptToRun, testMethodCatalog, onNewStepReached, statusContainer, cancellationToken, logger)
+            : base(nest, serialCode, scriptToRun, testMethodCatalog, onNewStepReached, statusReporter, cancellationToken, logger)
         {
             // State scripts are only run through enter and leave runners, never as the top-level
             // script.
@@ -125,22 +125,22 @@ namespace GALMEZA.TestExecutive.Tests
         /// Comprueba que el cambio del estado A al estado B sea posible, adecuadamente y aproxidado a 
         /// las posibilidades indicadas por el usuario.
         /// </summary>
-        /// <param name="stepWstate">El paso que requiere posiblemente el estado.</param>
+        /// <param name="stepWithState">El paso que requiere posiblemente el estado.</param>
         /// <param name="failedRunAttempt">Resultado de fallo si no se pudo establecer el estado adecuado.</param>
         /// <returns><see langword="true"/> si la transición de estados tuvo o no éxito.</returns>
         /// <exception cref="ArgumentNullException">Si el script de estado es nulo.</exception>
-        private bool TryStateSwitch(Step stepWstate, StepResultTimer timer, out RetryableStepResult? failedRunAttempt)
+        private bool TryStateSwitch(Step stepWithState, StepResultTimer timer, out RetryableStepResult? failedRunAttempt)
         {
-            if (stepWstate is null)
+            if (stepWithState is null)
             {
-                throw new ArgumentNullException(nameof(stepWstate));
+                throw new ArgumentNullException(nameof(stepWithState));
             }
 
             // The out value must be set before the early return below.
             failedRunAttempt = null;
 
             // Estado actual = estado del step?
-            if (this.CurrentState != null && stepWstate.State.Id.Equals(this.CurrentState.Id))
+            if (this.CurrentState != null && stepWithState.State.Id.Equals(this.CurrentState.Id))
             {
                 // No hay nada que cambiar, los estados de ambos scripts son los mismos
                 return true;
@@ -151,18 +151,18 @@ namespace GALMEZA.TestExecutive.Tests
             if (this.CurrentState != null)
             { // Hay un estado inicializado, no está vacío, no sabemos si está bien definido el estado inicial/actual
                 // Debemos terminar el estado en el cual estamos actualmente
-                TestRun exitCurrentStatesRun = this.ExecuteExitSequence(requestingStep: stepWstate, stateToLeave: this.CurrentState);
+                TestRun exitCurrentStateRun = this.ExecuteExitSequence(requestingStep: stepWithState, stateToLeave: this.CurrentState);
 
                 // On a failed exit the traveler is not reset, so CurrentState still names the old
                 // state and the next state step will try its exit again.
-                if (!exitCurrentStatesRun.Passed)
+                if (!exitCurrentStateRun.Passed)
                 { // Falló el tratar de salir del estado actual
                   // Forzamos un reinicio aquí para que el sistema tenga la posibilidad de entrar al siguiente estado manualmente
                   // ya que su puerta de entrada es la salida del estado actual, el cual no fue posible
                     _stateTraveler.SetInconsistency(hasInconsistency: true);
                     // CurrentState here is still the state that could not be left, because the
                     // traveler was not reset.
-                    failedRunAttempt = this.CreateFailedStepResultDueToExitState(stepWstate, timer, exitTestRun: exitCurrentStatesRun, this.CurrentState);
+                    failedRunAttempt = this.CreateFailedStepResultDueToExitState(stepWithState, timer, exitTestRun: exitCurrentStateRun, this.CurrentState);
                     return false;
                 }
             }
@@ -175,9 +175,9 @@ namespace GALMEZA.TestExecutive.Tests
             _stateTraveler.ResetTravel();
 
             // Card en estado deseado != card en estado actual
-            TestRun enterNewStatesScript = this.TryStateEnter(requestingStep: stepWstate, newState: stepWstate.State, out TestRun? exitTestRun);
+            TestRun enterNewStateRun = this.TryStateEnter(requestingStep: stepWithState, newState: stepWithState.State, out TestRun? exitTestRun);
             // The cleanup exit has already run inside TryStateEnter by this point.
-            if (!enterNewStatesScript.Passed)
+            if (!enterNewStateRun.Passed)
             { // Falló la prueba de entrar al nuevo estado
               // Forzamos un reinicio aquí para que el sistema tenga la posibilidad de entrar al siguiente estado manualmente
               // ya que su puerta de entrada es la salida del estado actual, el cual no fue posible
@@ -194,17 +194,17 @@ namespace GALMEZA.TestExecutive.Tests
                     // When the cleanup exit also failed, the half-entered state is recorded as
                     // current, so the next step that needs a different state runs that state's
                     // exit first.
-                    _stateTraveler.GoTo(stepWstate.State);
+                    _stateTraveler.GoTo(stepWithState.State);
                 }
 
                 // An enter failure is reported as SequenceFail and an exit failure as TestFail;
                 // either one keeps navigation from moving into the step's children.
-                failedRunAttempt = this.CreateFailedStepResultDueToEnterState(stepWstate, timer, enterTestRun: enterNewStatesScript, stepWstate.State);
+                failedRunAttempt = this.CreateFailedStepResultDueToEnterState(stepWithState, timer, enterTestRun: enterNewStateRun, stepWithState.State);
                 return false;
             }
 
             // Si tuvo éxito en el proceso
-            _stateTraveler.GoTo(stepWstate.State);
+            _stateTraveler.GoTo(stepWithState.State);
             // Clears any inconsistency left by an earlier failed transition.
             _stateTraveler.SetInconsistency(hasInconsistency: false);
             return true;
@@ -290,14 +290,13 @@ namespace GALMEZA.TestExecutive.Tests
         /// </summary>
         private TestRun ExecuteStateSequenceBase(Step requestingStep, Script state, StateRequestType requestType, CancellationToken? cleanupToken = default)
         {
-            StepSequenceRunner baseRunner = requestType switch
+            StepSequenceRunner runner = requestType switch
             {
                 StateRequestType.Enter => new TestEnterStateRunner(this.Nest, this.SerialCode, state, this.TestMethodCatalog, cancellationToken: this.CancellationToken, logger: this.TestLogger),
                 StateRequestType.Exit => new TestLeaveStateRunner(this.Nest, this.SerialCode, state, this.TestMethodCatalog, cancellationToken: cleanupToken ?? this.CancellationToken, logger: this.TestLogger),
                 _ => throw new ArgumentException($"State request type '{requestType}' is not valid.")
             };
 
-            var runner = baseRunner;
             // Publishes evidence at each boundary while the runner is still working, not only when
             // it ends.
             runner.InspectionBoundaryReached = () => PublishStateInspection(runner, requestingStep, requestType);
@@ -423,10 +422,10 @@ namespace GALMEZA.TestExecutive.Tests
 
             // Only failed steps with TestFail or SequenceFail override navigation; for passes and
             // other fail types, null is returned.
-            bool shouldGoToChildren = !runAttempt.Passed && runAttempt.FailType
+            bool skipChildren = !runAttempt.Passed && runAttempt.FailType
                 is GALMEZA.CommonModels.Tests.StepFailType.TestFail or GALMEZA.CommonModels.Tests.StepFailType.SequenceFail;
 
-            return shouldGoToChildren
+            return skipChildren
                 ? new StepNavigationConditions()
                 {
                     ExplicitMoveToFirstChildren = false // When current step fails, it's children are not part of the nav.

@@ -33,10 +33,10 @@ namespace GALMEZA.TestExecutive.Tests
             string barcode,
             Script scriptToRun,
             TestMethodSetContainer testMethodCatalog,
-            ITestScriptStatusReporter? statusContainer = null,
+            ITestScriptStatusReporter? statusReporter = null,
             CancellationToken? cancellationToken = default,
             ITestLogger? logger = null) :
-            base(nest, barcode, scriptToRun, testMethodCatalog, null, statusContainer, cancellationToken, logger)
+            base(nest, barcode, scriptToRun, testMethodCatalog, null, statusReporter, cancellationToken, logger)
         {
             if (!scriptToRun.IsState)
             {
