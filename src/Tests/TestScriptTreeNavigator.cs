@@ -52,9 +52,9 @@ namespace GALMEZA.TestExecutive.Tests
         {
             if (_rootStep == null) throw new InvalidOperationException("Root step is null.");
 
-            DB.Step iterative = _rootStep;
+            DB.Step currentStep = _rootStep;
 
-            yield return iterative;
+            yield return currentStep;
 
             // Each round goes down from the step reached, then back up to the next ancestor
             // sibling, whose subtree the next round walks.
@@ -64,15 +64,15 @@ namespace GALMEZA.TestExecutive.Tests
                 // neither.
                 while (true)
                 {
-                    if (_treeConnHelper.TryGetFirstEnabledChild(iterative, out DB.Step nextStepToGo))
+                    if (_treeConnHelper.TryGetFirstEnabledChild(currentStep, out DB.Step nextStepToGo))
                     {
-                        iterative = nextStepToGo;
-                        yield return iterative;
+                        currentStep = nextStepToGo;
+                        yield return currentStep;
                     }
-                    else if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out DB.Step nextSiblingStep))
+                    else if (_treeConnHelper.TryGetNextEnabledSibling(currentStep, out DB.Step nextSiblingStep))
                     {
-                        iterative = nextSiblingStep;
-                        yield return iterative;
+                        currentStep = nextSiblingStep;
+                        yield return currentStep;
                     }
                     else
                     {
@@ -84,14 +84,14 @@ namespace GALMEZA.TestExecutive.Tests
 
                 while (true)
                 {
-                    iterative = iterative.Parent;
+                    currentStep = currentStep.Parent;
 
-                    if (iterative == null) yield break; // Tree entirely traversed
+                    if (currentStep == null) yield break; // Tree entirely traversed
 
-                    if (_treeConnHelper.TryGetNextEnabledSibling(iterative, out var nextAntecessorSibling))
+                    if (_treeConnHelper.TryGetNextEnabledSibling(currentStep, out var nextAncestorSibling))
                     {
-                        iterative = nextAntecessorSibling;
-                        yield return iterative;
+                        currentStep = nextAncestorSibling;
+                        yield return currentStep;
                         break;
                     }
                 }
@@ -168,9 +168,9 @@ namespace GALMEZA.TestExecutive.Tests
             }
 
             // Try to get next runnable step from parents up the hierarchy
-            if (TryGetNextRunnableAntecessor(step, runAttempt, out DB.Step nextRunnableAntecessor))
+            if (TryGetNextRunnableAncestor(step, runAttempt, out DB.Step nextRunnableAncestor))
             {
-                nextStep = nextRunnableAntecessor;
+                nextStep = nextRunnableAncestor;
                 return true;
             }
 
@@ -179,40 +179,40 @@ namespace GALMEZA.TestExecutive.Tests
             return false;
         }
 
-        private bool TryGetNextRunnableAntecessor(DB.Step step, StepRunAttempt stepRunData, out DB.Step nextRunnableAntecessor)
+        private bool TryGetNextRunnableAncestor(DB.Step step, StepRunAttempt stepRunData, out DB.Step nextRunnableAncestor)
         {
-            nextRunnableAntecessor = null;
+            nextRunnableAncestor = null;
 
-            var antecessorStep = step;
+            var ancestorStep = step;
 
             while (true)
             {
                 // The climb stops at the navigator's root even when that step has a parent, so a
                 // subtree started from an explicit root never reaches steps outside it.
-                if (IsRootStep(antecessorStep))
+                if (IsRootStep(ancestorStep))
                     return false;
 
-                antecessorStep = antecessorStep.Parent;
+                ancestorStep = ancestorStep.Parent;
                 // The parent's result is rebuilt from its children before deciding, so a parent
                 // with RunUntilPassed can rerun its whole group when the group failed.
-                _resultManager.UpdateResultThroughChildren(antecessorStep);
+                _resultManager.UpdateResultThroughChildren(ancestorStep);
 
-                var decisionResult = _resultManager.GetResult(antecessorStep);
+                var decisionResult = _resultManager.GetResult(ancestorStep);
 
                 // Passing the child's Ignored flag means that when the step that just ran was
                 // ignored, no parent is retried and every parent may move on to its sibling.
                 if (CanRunAgain(decisionResult, stepRunData.Ignored))
                 {
-                    nextRunnableAntecessor = antecessorStep;
+                    nextRunnableAncestor = ancestorStep;
 
-                    _resultManager.CleanAllAntecessorsResults(nextRunnableAntecessor);
+                    _resultManager.CleanAllAntecessorsResults(nextRunnableAncestor);
 
                     return true;
                 }
 
-                if (CanExecuteSiblings(decisionResult, stepRunData.Ignored) && _treeConnHelper.TryGetNextEnabledSibling(antecessorStep, out var nextAntecessorSibling))
+                if (CanExecuteSiblings(decisionResult, stepRunData.Ignored) && _treeConnHelper.TryGetNextEnabledSibling(ancestorStep, out var nextAncestorSibling))
                 {
-                    nextRunnableAntecessor = nextAntecessorSibling;
+                    nextRunnableAncestor = nextAncestorSibling;
                     return true;
                 }
             }

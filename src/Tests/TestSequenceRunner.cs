@@ -144,24 +144,24 @@ namespace GALMEZA.TestExecutive.Tests
 
             var methodStartTime = DateTime.Now;
 
-            var stopwatch = new StepResultTimer(isPaused: true);
+            var timer = new StepResultTimer(isPaused: true);
             var (succeeded, message) = this.InvokeMethod(stepToRun, selectedTestMethod);
-            stopwatch.SetStepExecutionTime();
+            timer.SetStepExecutionTime();
 
-            return StepRunAttempt.CreateResult(stepToRun, succeeded, message, methodStartTime, stopwatch);
+            return StepRunAttempt.CreateResult(stepToRun, succeeded, message, methodStartTime, timer);
         }
 
         private static RunnableTestMethod? GetMethodInfo(TestMethodSetContainer testMethodSet, Method method)
         {
             _ = method ?? throw new ArgumentNullException(nameof(method));
-            foreach (var o in testMethodSet.Where(tm => tm != null))
+            foreach (var testMethods in testMethodSet.Where(tm => tm != null))
             {
                 // Only the method name is matched. The first non-null object in the set that has a
                 // public method of that name wins, so the order of the set decides which one runs.
                 // Overloads with that name make GetMethod throw.
-                var mInfo = o.GetType().GetMethod(method.Name);
-                if (mInfo != null)
-                    return new RunnableTestMethod(mInfo, o);
+                var methodInfo = testMethods.GetType().GetMethod(method.Name);
+                if (methodInfo != null)
+                    return new RunnableTestMethod(methodInfo, testMethods);
             }
             return null;
         }
@@ -194,7 +194,7 @@ namespace GALMEZA.TestExecutive.Tests
         {
             if (runnableStep == null)
                 throw new ArgumentNullException(nameof(runnableStep));
-            var retDictionary = new Dictionary<string, StepParameter?>();
+            var stepParameters = new Dictionary<string, StepParameter?>();
             foreach (var parameterValue in runnableStep.ParameterValues.Where(pv => pv.IsUserVisible))
             {
                 var stepParameter = new StepParameter
@@ -207,7 +207,7 @@ namespace GALMEZA.TestExecutive.Tests
 
                 // Only user-visible parameters are passed. Two with the same name make Add throw,
                 // and InvokeMethod reports that as a failed step.
-                retDictionary.Add(stepParameter.Name, stepParameter);
+                stepParameters.Add(stepParameter.Name, stepParameter);
 
                 // Without linked data, the parameter keeps an empty DataSourceDic rather than
                 // null.
@@ -219,7 +219,7 @@ namespace GALMEZA.TestExecutive.Tests
                 UpdateDataSourceDic(stepParameter, parameterValue.Data);
             }
 
-            return retDictionary;
+            return stepParameters;
         }
 
         private static void UpdateDataSourceDic(StepParameter fillableStepParameter, Data associatedKey)

@@ -168,7 +168,7 @@ namespace GALMEZA.TestExecutive.Tests
             TreeNavigator.RestartNavigation();
         }
 
-        protected virtual void OnStepRetrying(Step parentWChildrenToClean)
+        protected virtual void OnStepRetrying(Step stepToRetry)
         {
         }
 
@@ -287,7 +287,7 @@ namespace GALMEZA.TestExecutive.Tests
                 var paramType = paramValue.MethodParameter.DataType;
                 var paramName = paramValue.MethodParameter.Name;
                 var paramValueStr = paramValue.Value;
-                DataSourceContainer dsContainer = null;
+                DataSourceContainer dataSourceContainer = null;
 
                 if (paramType == DataType.DataTable)
                 {
@@ -298,11 +298,11 @@ namespace GALMEZA.TestExecutive.Tests
                 // Any parameter that references data gets a container, not only DataTable-typed
                 // ones. A DataTable parameter without data passes through with its raw value and
                 // no container.
-                dsContainer = paramValue.DataId.HasValue ? GetDataSourceContainer(runnableStep, paramValue, ref paramValueStr) : null;
+                dataSourceContainer = paramValue.DataId.HasValue ? GetDataSourceContainer(runnableStep, paramValue, ref paramValueStr) : null;
 
                 // Two visible parameters with the same method-parameter name make Add throw, so
                 // names must be unique per step.
-                stepParameters.Add(paramName, new StepParameter(paramName, paramValueStr, paramType, dsContainer));
+                stepParameters.Add(paramName, new StepParameter(paramName, paramValueStr, paramType, dataSourceContainer));
             }
             return stepParameters;
         }
