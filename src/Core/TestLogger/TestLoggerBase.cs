@@ -31,10 +31,10 @@ public abstract class TestLoggerBase : ITestLogger
     /// Adds a range of entries.
     /// </summary>
     /// <exception cref="ArgumentNullException">The list is null.</exception>
-    public virtual void AddLogEntryRange(IEnumerable<TestLogMessage> List)
+    public virtual void AddLogEntryRange(IEnumerable<TestLogMessage> entries)
     {
-        ArgumentNullException.ThrowIfNull(List);
-        lock (_lock) _entries.AddRange(List);
+        ArgumentNullException.ThrowIfNull(entries);
+        lock (_lock) _entries.AddRange(entries);
     }
 
     /// <summary>
