@@ -37,12 +37,12 @@ public class TestLogger : TestLoggerBase
     /// <summary>
     /// Accepts a range of log entries without recording them.
     /// </summary>
-    /// <param name="List">The list of log messages.</param>
+    /// <param name="entries">The list of log messages.</param>
     /// <exception cref="ArgumentNullException">The list is null.</exception>
-    public override void AddLogEntryRange(IEnumerable<TestLogMessage> List)
+    public override void AddLogEntryRange(IEnumerable<TestLogMessage> entries)
     {
         // Nothing is stored, but a null list is still rejected, as with other loggers.
-        if (List == null) throw new ArgumentNullException(nameof(List));
+        if (entries == null) throw new ArgumentNullException(nameof(entries));
     }
     
     /// <summary>
